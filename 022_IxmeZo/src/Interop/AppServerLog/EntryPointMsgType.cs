@@ -1,0 +1,25 @@
+namespace Interop.AppServerLog
+{
+    [System.Runtime.InteropServices.TypeIdentifierAttribute("89BB84AA-610E-43EF-B4C2-90865121A3E9", "Interop.AppServerLog.EntryPointMsgType")]
+    public enum EntryPointMsgType
+    {
+        eStartupMsg,
+        eShutdownMsg,
+        eStatusMsg,
+        eWarningMsg,
+        eErrorMsg,
+        eFatalMsg,
+        eTraceMsg,
+        eDebugMsg,
+        eEntryPointMsg,
+        eProtocolMsg,
+        eProtocolCmdMsg,
+        eProtocolReplyMsg,
+        eFaultFixedMsg,
+        eSeparatorMsg,
+        eOwnerMsg,
+        ePerfOpMsg,
+        ePerfMsg,
+    }
+
+}

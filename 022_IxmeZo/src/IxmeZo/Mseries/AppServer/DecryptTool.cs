@@ -1,0 +1,42 @@
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+
+namespace IxmeZo.Mseries.AppServer
+{
+    class DecryptTool
+    {
+        private static RijndaelManaged symmetricKey = new RijndaelManaged();
+        private static byte[] initVectorBytes  = Encoding.ASCII.GetBytes("initvector123456");
+        private static byte[] keyBytes = {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
+                                          0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00}; 
+        private static ICryptoTransform encryptor = symmetricKey.CreateEncryptor(keyBytes, initVectorBytes);
+        private static ICryptoTransform decryptor = symmetricKey.CreateDecryptor(keyBytes, initVectorBytes);
+        public static string Decrypt(string cipherText)
+        {
+            string plainText = "";
+            try
+            {
+                // Get the bytes of the string
+                byte[] cipherTextBytes = System.Convert.FromBase64String(cipherText);
+                using (var msDecrypt = new MemoryStream(cipherTextBytes))
+                {
+                    using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
+                    {
+                        byte[] tmp = new byte[cipherTextBytes.Length];
+                        int len = csDecrypt.Read(tmp, 0, tmp.Length);
+                        plainText = Encoding.UTF8.GetString(tmp, 0, len);
+                        csDecrypt.Close();
+                    }
+                    msDecrypt.Close();
+                }
+            }
+            catch
+            {
+                plainText = "";
+            }
+            return plainText ;
+        }
+    }
+}
