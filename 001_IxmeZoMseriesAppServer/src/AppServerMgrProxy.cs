@@ -36,7 +36,7 @@ namespace IxmeZo.Mseries.AppServer
         private string hostname = Dns.GetHostName();
 		private IAppServerMgr iappServerMgr;
         private IAppServerMgr2 iappServerMgr2;
-		private UserCredentials userCredentials;
+		private UserCredentials2 userCredentials;
         private String lastConnectErrorMsg = "";
 		private bool connected;
 		private int systemTimeout;
@@ -222,7 +222,7 @@ namespace IxmeZo.Mseries.AppServer
                 this.username = tempUser;
             }
 
-			this.userCredentials = new UserCredentials(tempUser, tempPassword, tempDomain, false);
+			this.userCredentials = new UserCredentials2(tempUser, tempPassword, tempDomain, false);
 
 			// cache the encrypted credentials
 			GetEncryptedUserCredentials(out this.encryptedUser, out this.encryptedPassword, out this.encryptedDomain);

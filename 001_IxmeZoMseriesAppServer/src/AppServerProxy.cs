@@ -41,7 +41,7 @@ namespace IxmeZo.Mseries.AppServer
 		private int systemTimeout;
 		private bool disposed;
 		private ArrayList proxyChildList; // children of this pane, such that they are disposed when this pane is disposed
-		private UserCredentials _userCredentials;
+		private UserCredentials2 _userCredentials;
 
         /// <summary>
         /// Constructor
@@ -73,7 +73,7 @@ namespace IxmeZo.Mseries.AppServer
         /// <summary>
         /// Setter method for UserCredentials to be included with method calls that perform an authentication
         /// </summary>
-        public UserCredentials UserCredentials
+        public UserCredentials2 UserCredentials
         {
             set
             {

@@ -39,8 +39,8 @@ namespace IxmeZo.Mseries.AppServerLog
 		{
 			appServerLog = new Interop.AppServerLog.AppServerLogClass();
 			iappServerLog = appServerLog;
-			iappServerLog2 = appServerLog;
-			iappServerLog3 = appServerLog;
+			iappServerLog2 = (Interop.AppServerLog.IAppServerLog2)appServerLog;
+			iappServerLog3 = (Interop.AppServerLog.IAppServerLog3)appServerLog;
 
 			IAppServerLogOwner iappSrvLogOwner = (IAppServerLogOwner) appServerLog;
 			iappSrvLogOwner.SetOwnerInfo( suite, user, app, appServerUuid, chanMask, userToken );
@@ -62,7 +62,7 @@ namespace IxmeZo.Mseries.AppServerLog
 			{
 				// Log the exception...
 				string errMsg = "AppServerLog: " + e.Message;
-				appServerLog.LogMsg( Interop.AppServerLog.EntryPointMsgType.MSG_TRAP, 0, errMsg);
+				appServerLog.LogMsg( Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, errMsg);
 			}
 		}
 
@@ -153,12 +153,12 @@ namespace IxmeZo.Mseries.AppServerLog
 
 		public void LogMsgEx(int hrErr, EntryPtMsgType msgType, string file, int lineNum, int duration, string msg)
 		{
-			iappServerLog.LogMsgEx( hrErr, msgType, file, lineNum, duration, msg );
+			iappServerLog.LogMsgEx( hrErr, (Interop.AppServerLog.EntryPointMsgType) msgType, file, lineNum, duration, msg );
 		}
 
 		public void LogMsg(EntryPtMsgType msgType, int duration, string msg)
 		{
-			iappServerLog.LogMsg( msgType, duration, msg );
+			iappServerLog.LogMsg( (Interop.AppServerLog.EntryPointMsgType) msgType, duration, msg );
 		}
 
 		public EntryPtSubsystem Subsystem

@@ -284,7 +284,7 @@ namespace IxmeZo.Mseries.AppServer
 				throw new System.ApplicationException("configMgr contains null value");
 			// An empty or malformed XML string makes LoadXml throw, which ends the export thread
 			// before the archive is written.
-			configMgr.GetConfigXml(ref configXml);
+			configMgr.GetConfigXml(out configXml);
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			doc.LoadXml(configXml);
 			doc.Save(filepath);

@@ -18,7 +18,7 @@ namespace IxmeZo.Mseries.AppServer
 		private static NLog.Logger traceLogger = NLog.LogManager.GetCurrentClassLogger();
 
 		private bool disposed;
-		private UserCredentials _userCredentials;
+		private UserCredentials2 _userCredentials;
 		private AppServerMgr appServerMgr;
 		private bool remoteTransferQueue;
 
@@ -42,7 +42,7 @@ namespace IxmeZo.Mseries.AppServer
 
 		#region IPluginManager Members
 
-		public UserCredentials UserCredentials
+		public UserCredentials2 UserCredentials
 		{
 			set { _userCredentials = value; }
 		}

@@ -42,7 +42,7 @@ namespace IxmeZo.Mseries.ConfigMgr
             this.proxyParent = proxyParent;
 
             // Save user credentials for use during function call into config (e.g. role/revision change functions that require change credentials)
-            _userCredentials = (UserCredentials)CallContext.GetData("UserCredentials");
+            _userCredentials = (UserCredentials2)CallContext.GetData("UserCredentials");
 
             // Runs after iconfigMgr is assigned, because the lease lookup reads it.
             SetupLeaseTimer();
@@ -236,7 +236,7 @@ namespace IxmeZo.Mseries.ConfigMgr
             }
         }
 
-        private UserCredentials _userCredentials;
+        private UserCredentials2 _userCredentials;
 
         /// <summary/>
         public void SetConfigXml( String xmlData )

@@ -1499,18 +1499,18 @@ namespace IxmeZo.Mseries.Control
         /// Gets a ISimpleEditor resource.
         /// </summary>
         /// <returns>ISimpleEditor interface for the opened clip.</returns>
-        public MS.ISimpleEditor GetEditor()
+        public MS::ISimpleEditor GetEditor()
         {
             if (traceLogger.IsTraceEnabled) traceLogger.Trace("");
 
-            MS.EditorProxy result = null;
+            MS::EditorProxy result = null;
             
             try
             {
-                MS.ISimpleEditor editor = isimplePlayerRecorder.GetEditor();
+                MS::ISimpleEditor editor = isimplePlayerRecorder.GetEditor();
                 // The wrapper is registered with this proxy, so closing the channel also releases
                 // the editor. This holds even if the caller never disposes the editor itself.
-                result = new MS.EditorProxy(systemTimeout, editor, this);
+                result = new MS::EditorProxy(systemTimeout, editor, this);
                 AddProxyChild(result);
             }
             catch(System.Net.Sockets.SocketException e)
@@ -2049,18 +2049,18 @@ namespace IxmeZo.Mseries.Control
         /// Gets a ISimpleEditor resource.
         /// </summary>
         /// <returns>ISimpleEditor interface for the opened preview clip.</returns>
-        public MS.ISimpleEditor GetPreviewEditor()
+        public MS::ISimpleEditor GetPreviewEditor()
         {
             if (traceLogger.IsTraceEnabled) traceLogger.Trace("");
 
-            MS.EditorProxy result = null;
+            MS::EditorProxy result = null;
             
             try
             {
-                MS.ISimpleEditor editor = itwoHeadPlayerRecorder.GetPreviewEditor();
+                MS::ISimpleEditor editor = itwoHeadPlayerRecorder.GetPreviewEditor();
                 // The preview editor wrapper follows the same ownership rule as GetEditor: its
                 // lifetime is bound to this proxy.
-                result = new MS.EditorProxy(systemTimeout, editor, this);
+                result = new MS::EditorProxy(systemTimeout, editor, this);
                 AddProxyChild(result);
             }
             catch(System.Net.Sockets.SocketException e)
@@ -2573,18 +2573,18 @@ namespace IxmeZo.Mseries.Control
         /// Gets a ISimpleEditor resource.
         /// </summary>
         /// <returns>ISimpleEditor interface for the opened sub clip.</returns>
-        public MS.ISimpleEditor GetSubEditor()
+        public MS::ISimpleEditor GetSubEditor()
         {
             if (traceLogger.IsTraceEnabled) traceLogger.Trace("");
 
-            MS.EditorProxy result = null;
+            MS::EditorProxy result = null;
             
             try
             {
-                MS.ISimpleEditor editor = isubchannel.GetSubEditor();
+                MS::ISimpleEditor editor = isubchannel.GetSubEditor();
                 // The sub-channel editor wrappers are registered with this proxy and are released
                 // when it is disposed.
-                result = new MS.EditorProxy(systemTimeout, editor, this);
+                result = new MS::EditorProxy(systemTimeout, editor, this);
                 AddProxyChild(result);
             }
             catch(System.Net.Sockets.SocketException e)
@@ -2601,16 +2601,16 @@ namespace IxmeZo.Mseries.Control
         /// Gets a ISimpleEditor resource.
         /// </summary>
         /// <returns>ISimpleEditor interface for the opened sub preview clip.</returns>
-        public MS.ISimpleEditor GetSubPreviewEditor()
+        public MS::ISimpleEditor GetSubPreviewEditor()
         {
             if (traceLogger.IsTraceEnabled) traceLogger.Trace("");
 
-            MS.EditorProxy result = null;
+            MS::EditorProxy result = null;
             
             try
             {
-                MS.ISimpleEditor editor = isubchannel.GetSubPreviewEditor();
-                result = new MS.EditorProxy(systemTimeout, editor, this);
+                MS::ISimpleEditor editor = isubchannel.GetSubPreviewEditor();
+                result = new MS::EditorProxy(systemTimeout, editor, this);
                 AddProxyChild(result);
             }
             catch(System.Net.Sockets.SocketException e)

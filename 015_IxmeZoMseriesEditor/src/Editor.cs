@@ -135,7 +135,7 @@ namespace IxmeZo.Mseries.Editor
 			// The log object is created before anything else, because the catch blocks in
 			// Initialize, FailConnection and Dispose all write to it. Construction fails with an
 			// exception if this COM class cannot be created.
-			_appServerLog = (Interop.AppServerLog.AppServerLog) Activator.CreateInstance(Marshal.GetTypeFromCLSID(new System.Guid("17299374-2B43-4BB9-9D08-37F398E4E800")));
+			_appServerLog = new Interop.AppServerLog.AppServerLog();
 		
 			// Every cast goes to the same COM object, so that one object must implement all of
 			// these interfaces. If any interface is missing, the cast throws InvalidCastException

@@ -66,7 +66,7 @@ namespace IxmeZo.Mseries.Status
         }
 
         /// <summary>
-        /// Finalizer.
+        /// Releases the resources held by this object.
         /// </summary>
         ~Status()
         {
@@ -134,6 +134,9 @@ namespace IxmeZo.Mseries.Status
         private bool disposed = false;
 
         // Worker method for disposing the bapco interface object for this object.
+        /// <summary>
+        /// Actually does the work of disposing of the service.
+        /// </summary>
         protected virtual void Dispose(bool disposeManagedResources)
         {
             // Protect against being disposed twice.
@@ -174,26 +177,47 @@ namespace IxmeZo.Mseries.Status
 
         #region IStatusSvr Methods
 
+        /// <summary>
+        /// Provide the system mode.
+        /// </summary>
+        /// <param name="mode" type="int">
+        /// Output parameter that provides the system mode.
+        /// </param>
         public void GetSystemMode(out int mode)
         {
             istatus.GetSystemMode(out mode);
         }
 
+        /// <summary>
+        /// Run the Windows Explorer shell.
+        /// </summary>
         public void RunWindowsShell()
         {
             istatus.RunWindowsShell();
         }
 
+        /// <summary>
+        /// Set the system mode.
+        /// </summary>
+        /// <param name="mode" type="int">
+        /// Input parameter that provides the system mode.
+        /// </param>
         public void SetSystemMode(int mode)
         {
             istatus.SetSystemMode(mode);
         }
 
+        /// <summary>
+        /// Restart the system.
+        /// </summary>
         public void SystemRestart()
         {
             istatus.SystemRestart();
         }
 
+        /// <summary>
+        /// Shutdown the system.
+        /// </summary>
         public void SystemShutdown()
         {
             istatus.SystemShutdown();
@@ -204,6 +228,15 @@ namespace IxmeZo.Mseries.Status
 
         #region IStartupStatus Methods
 
+        /// <summary>
+        /// Report system status.
+        /// </summary>
+        /// <param name="stage" type="BootStage">
+        /// Output parameter that provides the boot stage.
+        /// </param>
+        /// <param name="code" type="Bootcode">
+        /// Output parameter that provides the boot code.
+        /// </param>
         public void GetStatus(out BootStage stage, out BootCode code)
         {
             if (IsK2Server)
@@ -231,6 +264,15 @@ namespace IxmeZo.Mseries.Status
 
         #region IMseriesIdInfo Methods
 
+        /// <summary>
+        /// Report M-Series ID value.
+        /// </summary>
+        /// <param name="idc" type="IdComp">
+        /// Input parameter that specifies the identification component.
+        /// </param>
+        /// <param name="val" type="System.String">
+        /// Output parameter that provides the M-Series identification string.
+        /// </param>
         public void GetValue(IdComp idc, out string val)
         {
             val = "";
@@ -256,8 +298,15 @@ namespace IxmeZo.Mseries.Status
         #region ISysMsg Methods
 
         /// <summary>
-        /// The args reference is passed straight through to the native component.
+        /// Report info about a system fault. The args reference is passed straight through to the
+        /// native component.
         /// </summary>
+        /// <param name="msg" type="int">
+        /// Input parameter that specifies one of the SysMsg message values.
+        /// </param>
+        /// <param name="args" type="sbyte&">
+        /// The sbyte argument is to be interpreted based on the msg value.
+        /// </param>
         public void SendSysMsg(int msg, ref sbyte args)
         {
             if (this.IsK2Server == false)

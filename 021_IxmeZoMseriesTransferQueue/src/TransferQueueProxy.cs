@@ -36,7 +36,7 @@ namespace IxmeZo.Mseries.TransferQueue {
         private int systemTimeout = 60;
         private string clientHostName;
         private IProxyParent proxyParent;
-        private UserCredentials userCredentials;
+        private UserCredentials2 userCredentials;
 
         private System.Timers.Timer leaseTimer;
         private System.Runtime.Remoting.Lifetime.ILease ilease;
@@ -74,7 +74,7 @@ namespace IxmeZo.Mseries.TransferQueue {
                     throw new ArgumentException("Zero-length password string passed to TransferQueueProxy.SetUserCredentials.");
                 // Kept locally so each later call can put them in the call context, as well as
                 // being sent to the server once.
-                userCredentials = new UserCredentials(user, password, domain, encrypted);
+                userCredentials = new UserCredentials2(user, password, domain, encrypted);
                 ixfrQueue2.SetUserCredentials(user, password, domain, encrypted);
             }
         }

@@ -5,10 +5,13 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Security.Principal;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Serialization;
 
 namespace IxmeZo.Mseries.Security
 {
-	public class UserCredentials2 : IDisposable
+	[Serializable]
+	public class UserCredentials2 : IDisposable, ILogicalThreadAffinative
 	{
 		#region P/Invoke declarations
 
@@ -53,11 +56,11 @@ namespace IxmeZo.Mseries.Security
 		private string _userStr;
 		private string _passwordStr;
 		private string _domainStr;
-		private object _credentialLock = new Object();
-		private IntPtr _logonToken = IntPtr.Zero;
-		private IntPtr _idToken = IntPtr.Zero;
-		private RijndaelManaged _symmetricKey;
-		private ICryptoTransform _encryptor;
+		[NonSerialized] private object _credentialLock = new Object();
+		[NonSerialized] private IntPtr _logonToken = IntPtr.Zero;
+		[NonSerialized] private IntPtr _idToken = IntPtr.Zero;
+		[NonSerialized] private RijndaelManaged _symmetricKey;
+		[NonSerialized] private ICryptoTransform _encryptor;
 		private static ICryptoTransform _decryptor;
 
 		#endregion private Members
@@ -67,7 +70,22 @@ namespace IxmeZo.Mseries.Security
 		public UserCredentials2(string user, string password, string domain, bool encrypted)
 		{
 			_encrypted = encrypted;
+			CreateKey();
 
+			this.User = user;
+			this.Password = password;
+			this.Domain = domain;
+		}
+
+		[OnDeserialized]
+		private void OnDeserialized(StreamingContext context)
+		{
+			_credentialLock = new Object();
+			CreateKey();
+		}
+
+		private void CreateKey()
+		{
 			// Create and configure Rijndael encryption key
 			_symmetricKey = new RijndaelManaged();
 			_symmetricKey.Mode = CipherMode.CBC;
@@ -80,10 +98,6 @@ namespace IxmeZo.Mseries.Security
 		};
 			_encryptor = _symmetricKey.CreateEncryptor(cipherKey, initVector);
 			_decryptor = _symmetricKey.CreateDecryptor(cipherKey, initVector);
-
-			this.User = user;
-			this.Password = password;
-			this.Domain = domain;
 		}
 
 		#endregion Constructors

@@ -105,14 +105,14 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				if (!allowed)
 					using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 					{
-						logger.LogMsg (EntryPtMsgType.Warning, 0, user.Name +  " is not allowed to explore \"" + binName + "\" due to their associated access control permissions.");
+						logger.LogMsg (EntryPtMsgType.eWarningMsg, 0, user.Name +  " is not allowed to explore \"" + binName + "\" due to their associated access control permissions.");
 					}
 			}
 			catch (Exception ex)
 			{
 				using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 				{
-					logger.LogMsg (EntryPtMsgType.Error, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to explore \"" + binName + "\"");
+					logger.LogMsg (EntryPtMsgType.eErrorMsg, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to explore \"" + binName + "\"");
 				}
 
 				RevertToSelf();
@@ -174,14 +174,14 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				if (!allowed)
 					using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 					{
-						logger.LogMsg (EntryPtMsgType.Warning, 0, user.Name +  " is not allowed to rename clips in \"" + binName + "\" due to their associated access control permissions.");
+						logger.LogMsg (EntryPtMsgType.eWarningMsg, 0, user.Name +  " is not allowed to rename clips in \"" + binName + "\" due to their associated access control permissions.");
 					}
 			}
 			catch (Exception ex)
 			{
 				using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 				{
-					logger.LogMsg (EntryPtMsgType.Error, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to rename clips in \"" + binName + "\".");
+					logger.LogMsg (EntryPtMsgType.eErrorMsg, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to rename clips in \"" + binName + "\".");
 				}
 
 				RevertToSelf();
@@ -241,14 +241,14 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				if (!allowed)
 					using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 					{
-						logger.LogMsg (EntryPtMsgType.Warning, 0, user.Name +  " is not allowed to delete clips in \"" + binName + "\" due to their associated access control permissions.");
+						logger.LogMsg (EntryPtMsgType.eWarningMsg, 0, user.Name +  " is not allowed to delete clips in \"" + binName + "\" due to their associated access control permissions.");
 					}
 			}
 			catch (Exception ex)
 			{
 				using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 				{
-					logger.LogMsg (EntryPtMsgType.Error, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to delete clips in \"" + binName + "\".");
+					logger.LogMsg (EntryPtMsgType.eErrorMsg, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to delete clips in \"" + binName + "\".");
 				}
 
 				RevertToSelf();
@@ -307,14 +307,14 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				if (!allowed)
 					using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 					{
-						logger.LogMsg (EntryPtMsgType.Warning, 0, user.Name +  " is not allowed to change permissions on \"" + binName + "\" due to their associated access control permissions.");
+						logger.LogMsg (EntryPtMsgType.eWarningMsg, 0, user.Name +  " is not allowed to change permissions on \"" + binName + "\" due to their associated access control permissions.");
 					}
 			}
 			catch (Exception ex)
 			{
 				using (AppServerLog.AppServerLog logger = new AppServerLog.AppServerLog (this.suite, LOCAL_USER, LOCAL_APP, this.guid, 0, 0)) 
 				{
-					logger.LogMsg (EntryPtMsgType.Error, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to change permissions on \"" + binName + "\".");
+					logger.LogMsg (EntryPtMsgType.eErrorMsg, 0, "Exception occured: " + ex.Message + " " + (user != null ? user.Name : "") +  " will not be allowed to change permissions on \"" + binName + "\".");
 				}
 				
 				RevertToSelf();

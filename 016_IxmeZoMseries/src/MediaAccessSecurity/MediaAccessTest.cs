@@ -34,7 +34,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void ExploreBinTest()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("StandardUser", "<standard-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("StandardUser", "<standard-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -59,7 +59,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void ExploreBinTest2()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -84,7 +84,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void ExploreBinTest3()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -111,7 +111,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void RenameClipsTest()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("StandardUser", "<standard-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("StandardUser", "<standard-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -136,7 +136,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void RenameClipsTest2()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -161,7 +161,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void RenameClipsTest3()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -189,7 +189,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void DeleteClipsTest()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("StandardUser", "<standard-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("StandardUser", "<standard-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -214,7 +214,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void DeleteClipsTest2()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -239,7 +239,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void DeleteClipsTest3()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -266,7 +266,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void CanChangePermissionsTest()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("StandardUser", "<standard-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("StandardUser", "<standard-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -290,7 +290,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void CanChangePermissionsTest2()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{
@@ -314,7 +314,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		[Test] public void CanChangePermissionsTest3()
 		{
 			bool check = false;
-			UserCredentials credential = new UserCredentials("RestrictedUser", "<restricted-user-password>", "", false);
+			UserCredentials2 credential = new UserCredentials2("RestrictedUser", "<restricted-user-password>", "", false);
 			CallContext.SetData("UserCredentials", credential);
 			try
 			{

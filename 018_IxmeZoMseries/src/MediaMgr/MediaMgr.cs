@@ -89,7 +89,7 @@ namespace IxmeZo.Mseries.MediaMgr
             catch(Exception ex)
             {
                 string msg = "MediaMgr: " + ex.Message;
-                _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Error, 0, msg);
+                _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, msg);
             }
         }
 
@@ -180,9 +180,9 @@ namespace IxmeZo.Mseries.MediaMgr
                     catch (Exception ex)
                     {
                         str = string.Format("MediaMgr.cs::Dispose() Exception cleaning up resources.. {0}", ex.Message);
-                        _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Error, 0, str);
+                        _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, str);
                         str = string.Format("MediaMgr.cs::Dispose() Exception cleaning up resources.. {0}", ex.StackTrace);
-                        _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Error, 0, str);
+                        _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, str);
                     }
 
                     lock (_mediaMgrLock)
@@ -404,7 +404,7 @@ namespace IxmeZo.Mseries.MediaMgr
                     string msg = string.Empty;
                     msg = string.Format("GetXmlChanges() from '{0}' App '{1}' suite '{2}' Message '{3}'",
                         user, app, suite, ex.Message);
-                    _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Error, 0, msg);
+                    _appServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, msg);
                 }
                 xmlData = (string)xmloutobj;
             }
@@ -1169,22 +1169,22 @@ namespace IxmeZo.Mseries.MediaMgr
                                 throw new ArgumentNullException("RemoteMediaMgr");
 
                             // if this succeeds, then we can dispose of this local reference
-                            IxmeZo.Mseries.Editor.ISimpleEditor remote = remoteMediaMgr.GetEditor (uri, OpenMode.Editor);
+                            IxmeZo.Mseries.Editor.ISimpleEditor remote = remoteMediaMgr.GetEditor (uri, OpenMode.ReadWrite);
                             if (remote != null)
                             {
                                 editor = new Editor.Editor(hostname, remote, this);
-                                _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Info, 0, string.Format("GetEditor(): Created shared editor on '{0}' for '{1}'", hostname, uri));
+                                _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eStatusMsg, 0, string.Format("GetEditor(): Created shared editor on '{0}' for '{1}'", hostname, uri));
                             }
                         }
                         catch (Exception ex)
                         {
                             if (ex.Message.Contains("0x80045211"))
                             {
-                                _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Error, 0, string.Format("Could not create instance of '{0}'. Too many open movies: limit is 128", uri));
+                                _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, string.Format("Could not create instance of '{0}'. Too many open movies: limit is 128", uri));
                             }
                             else
                             {
-                                _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Error, 0, string.Format("MediaMgr.cs::GetEditor(): Message '{0}'", ex.Message));
+                                _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, string.Format("MediaMgr.cs::GetEditor(): Message '{0}'", ex.Message));
                             }
                         }
                         finally
@@ -1261,11 +1261,11 @@ namespace IxmeZo.Mseries.MediaMgr
             {
                 if (!remote.IsStillConnected)
                 {
-                    _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Info, 0, string.Format("GetRemoteMediaMgr(): Connection to '{0}' has failed", server));
+                    _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eStatusMsg, 0, string.Format("GetRemoteMediaMgr(): Connection to '{0}' has failed", server));
                     lock (_serverLock)
                     {
                         _remoteServerMap.Remove(server);
-                        _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Info, 0, string.Format("GetRemoteMediaMgr(): '{0}' has abandonned a RemoteConnection", server));
+                        _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eStatusMsg, 0, string.Format("GetRemoteMediaMgr(): '{0}' has abandonned a RemoteConnection", server));
                     }
                     abandonned = true;
                 }
@@ -1314,7 +1314,7 @@ namespace IxmeZo.Mseries.MediaMgr
             {
                 if (_remoteServerMap.ContainsKey(server))
                 {
-                    _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.LOG_Info, 0, string.Format("IMediaMgrRemote.Fail(): Lost connection to shared editor on '{0}'", server));
+                    _iappServerLog.LogMsg(Interop.AppServerLog.EntryPointMsgType.eStatusMsg, 0, string.Format("IMediaMgrRemote.Fail(): Lost connection to shared editor on '{0}'", server));
                     Connection remote = _remoteServerMap[server];
                     _remoteServerMap.Remove(server);
                     remote.Fail();

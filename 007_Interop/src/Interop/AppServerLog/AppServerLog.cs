@@ -6,20 +6,17 @@ namespace Interop.AppServerLog
 {
     
     /// <summary>
-    /// CoClass lets this interface type create an AppServerLogClass instance. TypeIdentifier makes
-    /// it equivalent to the same COM interface in other assemblies.
+    /// CoClass lets this interface type create an AppServerLogClass instance.
     /// </summary>
     [ComImport()]
     [Guid("71610C69-48EE-11D5-A06F-00B0D0A7E450")]
     [CoClass(typeof(AppServerLogClass))]
-    [TypeIdentifier()]
     public interface AppServerLog : IAppServerLog
     {
     }
     /// <summary>
     /// These values must match the COM component's numbering. ChanStatus logs with eErrorMsg (4).
     /// </summary>
-    [TypeIdentifier("89BB84AA-610E-43EF-B4C2-90865121A3E9", "Interop.AppServerLog.EntryPointMsgType")]
     public enum EntryPointMsgType
     {
         eStartupMsg = 0,

@@ -61,8 +61,7 @@ namespace IxmeZo.Mseries.ChanStatus
          {
             // Counter errors are written to the server log and then swallowed, so the constructor
             // still succeeds without counting this instance.
-            Interop.AppServerLog.AppServerLog entryPoint = (Interop.AppServerLog.AppServerLog)Activator.CreateInstance(
-               Marshal.GetTypeFromCLSID(new Guid("17299374-2B43-4BB9-9D08-37F398E4E800")));
+            Interop.AppServerLog.AppServerLog entryPoint = new Interop.AppServerLog.AppServerLog();
             string msg = "ChanStatus: " + ex.Message;
             entryPoint.LogMsg(Interop.AppServerLog.EntryPointMsgType.eErrorMsg, 0, msg);
          }

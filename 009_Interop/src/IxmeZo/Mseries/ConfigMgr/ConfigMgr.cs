@@ -84,7 +84,7 @@ namespace IxmeZo.Mseries.ConfigMgr
 			catch (Exception ex)
 			{
 			    // A counter failure is only logged; construction still completes.
-			    AppServerLog log = new AppServerLog();
+			    Interop.AppServerLog.AppServerLog log = new Interop.AppServerLog.AppServerLog();
 			    string logMessage = "ConfigMgr: " + ex.Message;
 			    log.LogMsg(EntryPointMsgType.eErrorMsg, 0, logMessage);
 			}
