@@ -1,8 +1,9 @@
 // Stand-in for the engine's COM server IEEE1394Srv (DV camera capture over FireWire), kept plain. There is no camera
 // here: IsDeviceConnected reports 0 and what only the device could say (its mode and format, frame rate, dropped
-// frames, progress, remaining tape, transfer and seek results) is 0 or "". The instance keeps what it is told:
-// initialization, host format, preview window settings, the last uml imported and exported, the last transport
-// command (TransportState) and the timecode of the last SeekTimecode.
+// frames, progress, remaining tape, transfer and seek results) is 0 or "". The device belongs to the machine, so every
+// DVCaptureClass in the process shares what it is told (static): initialization, host format, preview window
+// settings, the last uml imported and exported, the last transport command (TransportState) and the timecode of the
+// last SeekTimecode; the owner info from SetOwnerInfo belongs to the instance.
 using System;
 using System.Globalization;
 
@@ -53,21 +54,21 @@ namespace Interop.IEEE1394Srv
 
 	public class DVCaptureClass : MarshalByRefObject, IDVCapture, IAppServerLogOwner
 	{
-		readonly object sync = new object();
+		static readonly object sync = new object();
 		string suite = "", user = "", app = "", appServerUuid = "";
 		int chanMask, userToken;
-		bool initialized;
-		int importMode, previewMode, hostFormat;
-		int parentWindow, ownerWindow, messageDrain, style, styleEx, left, top, width, height, visible;
-		bool foreground;
-		string importUml = "", importFormat = "", importDuration = "", exportUml = "";
-		string transportState = "", timecode = "";
-		int transportArg;
+		static bool initialized;
+		static int importMode, previewMode, hostFormat;
+		static int parentWindow, ownerWindow, messageDrain, style, styleEx, left, top, width, height, visible;
+		static bool foreground;
+		static string importUml = "", importFormat = "", importDuration = "", exportUml = "";
+		static string transportState = "", timecode = "";
+		static int transportArg;
 
-		public bool Initialized { get { lock (sync) return initialized; } }
-		public string LastImportUml { get { lock (sync) return importUml; } }
-		public string LastExportUml { get { lock (sync) return exportUml; } }
-		public string TransportState { get { lock (sync) return transportState; } }
+		public static bool Initialized { get { lock (sync) return initialized; } }
+		public static string LastImportUml { get { lock (sync) return importUml; } }
+		public static string LastExportUml { get { lock (sync) return exportUml; } }
+		public static string TransportState { get { lock (sync) return transportState; } }
 
 		public void SetOwnerInfo(string suite, string user, string app, string appServerUuid, int chanMask, int userToken)
 		{
@@ -104,7 +105,7 @@ namespace Interop.IEEE1394Srv
 
 		public void SetPreviewWindowPos(int left, int top, int width, int height, int visible)
 		{
-			lock (sync) { this.left = left; this.top = top; this.width = width; this.height = height; this.visible = visible; }
+			lock (sync) { DVCaptureClass.left = left; DVCaptureClass.top = top; DVCaptureClass.width = width; DVCaptureClass.height = height; DVCaptureClass.visible = visible; }
 		}
 
 		// No preview window is made here, so there is no handle.
@@ -144,7 +145,7 @@ namespace Interop.IEEE1394Srv
 		{
 			lock (sync)
 			{
-				this.timecode = Convert.ToString(timecode, CultureInfo.InvariantCulture) ?? "";
+				DVCaptureClass.timecode = Convert.ToString(timecode, CultureInfo.InvariantCulture) ?? "";
 				Transport("SeekTimecode", 0);
 			}
 		}
@@ -154,7 +155,7 @@ namespace Interop.IEEE1394Srv
 			lock (sync) { transportState = command; transportArg = arg; }
 		}
 
-		public void GetTimecode(out string timecode) { lock (sync) timecode = this.timecode; }
+		public void GetTimecode(out string timecode) { lock (sync) timecode = DVCaptureClass.timecode; }
 
 		public void IsDeviceConnected(out int connected) { connected = 0; }
 
