@@ -269,9 +269,10 @@ namespace IxmeZo.Mseries.AppServer
 		public bool IsChannelAccessAllowedForUser(int chanNum)
 		{
 			Touch();
-			if (userCredentials == null)
+			UserCredentials2 credentials = AppServerMgr.CallerCredentials ?? userCredentials;
+			if (credentials == null)
 				return false;
-			using (userCredentials.Impersonate())
+			using (credentials.Impersonate())
 			{
 				return appServerMgr.GetChannelPermissions(chanNum).IsChannelAccessAllowed();
 			}
