@@ -235,7 +235,7 @@ namespace IxmeZo.Mseries.AppServer
 		public IXfrQueue CreateXfrQueue(string app)
 		{
 			Touch();
-			TransferQueueProxy transferQueue = new TransferQueueProxy(60, appServerMgr.TransferQueue, null);
+			TransferQueueProxy transferQueue = new TransferQueueProxy(60, new TransferPassThru(appServerMgr, userCredentials), null);
 			transferQueue.ClientHostName = clientHostName;
 			return transferQueue;
 		}

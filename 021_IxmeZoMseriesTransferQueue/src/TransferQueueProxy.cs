@@ -123,7 +123,7 @@ namespace IxmeZo.Mseries.TransferQueue {
             leaseTimer.Enabled = true;
             // A local, non-remoted queue has no real proxy; ilease then stays null and every timer
             // tick does nothing.
-            realProxy = RemotingServices.GetRealProxy(ixfrQueue);
+            realProxy = RemotingServices.IsTransparentProxy(ixfrQueue) ? RemotingServices.GetRealProxy(ixfrQueue) : null;
             if (!(realProxy is null)) {
                 transparentProxy = realProxy.GetTransparentProxy();
                 if (!(transparentProxy is null)) {

@@ -1,7 +1,10 @@
 // STAND-IN for the transfer queue engine's COM servers (XfrQueue, its PluginManager and the
 // HostBrowser), kept plain. The queue lives in memory and nothing moves between machines; the
 // plug-ins are only those registered with PluginManagerClass.RegisterPlugin; the host browser works
-// on this machine's own file system, and its FTP side only hands out tokens.
+// on this machine's own file system, and its FTP side only hands out tokens. The credentials are
+// the engine's, so the last SetUserCredentials of any session holds. Disconnect() stands for the
+// connection to the engine's server being lost: an XfrQueue object made before it hands out no
+// plug-in manager (it fails as a COM object whose server has gone does); a new one works.
 // States, as GetProgressInfo and FtpStatus report them: 0 = no such token, 1 = queued (FTP:
 // pending), 2 = aborted.
 using System;
@@ -9,6 +12,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using IxmeZo.Mseries.Security;
 using IxmeZo.Mseries.TransferQueue;
@@ -26,19 +30,25 @@ namespace Interop.TransferQueueSrv
 		}
 
 		private static readonly List<Item> queue = new List<Item>();
-		private static int lastToken;
-		private string user, password, domain;
+		private static int lastToken, run;
+		private static string user, password, domain;
+		private readonly int madeInRun = run;
 
-		public string CredentialsUser { get { return user; } }
-		public string CredentialsPassword { get { return password; } }
-		public string CredentialsDomain { get { return domain; } }
+		public static string CredentialsUser { get { return user; } }
+		public static string CredentialsPassword { get { return password; } }
+		public static string CredentialsDomain { get { return domain; } }
+
+		public static void Disconnect()
+		{
+			run++;
+		}
 
 		public void SetUserCredentials(string user, string password, string domain, bool encrypted)
 		{
 			UserCredentials2 credentials = new UserCredentials2(user, password, domain, encrypted);
-			this.user = credentials.Name;
-			this.password = credentials.ClearPassword;
-			this.domain = credentials.ClearDomain;
+			XfrQueueClass.user = credentials.Name;
+			XfrQueueClass.password = credentials.ClearPassword;
+			XfrQueueClass.domain = credentials.ClearDomain;
 		}
 
 		private static int Add(string srcUml, string destUml, string type, string user)
@@ -189,6 +199,8 @@ namespace Interop.TransferQueueSrv
 
 		public IPluginManager GetPluginMgrInterface()
 		{
+			if (madeInRun != run)
+				throw new COMException("The object invoked has disconnected from its clients.", unchecked((int)0x80010108));
 			return new PluginManagerClass();
 		}
 
