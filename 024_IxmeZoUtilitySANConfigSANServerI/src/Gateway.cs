@@ -31,12 +31,12 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 	{
 		private bool bInUse = false;
 		string lockholder = string.Empty;
-		CommonLib.Logger m_log;
+		ServerUtil.EventLogger m_log;
 
 		public Gateway()
 		{
 			
-			m_log = new CommonLib.Logger();
+			m_log = new ServerUtil.EventLogger();
 			m_log.CreateLog("IxmeZo K2 Config");
 
 		}
@@ -101,8 +101,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				}
 			}
 			ILease lease = (ILease)GetLifetimeService();
-			TimeSpan inc = lengthToLive - lease.CurrentLeaseTime;
-			lease.Renew(inc);
+			lease.Renew(lengthToLive);
 			return lease.CurrentLeaseTime.ToString();
 		}
 
@@ -121,7 +120,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			bool isAuthorized = false;
 
 			// Get user's credentials from client.
-			UserCredentials userCredentials = (UserCredentials) CallContext.GetData("UserCredentials");
+			UserCredentials2 userCredentials = (UserCredentials2) CallContext.GetData("UserCredentials");
 			if (userCredentials == null) {
 				m_log.Write( "Access denied due to null user credentials." );
 			} else {

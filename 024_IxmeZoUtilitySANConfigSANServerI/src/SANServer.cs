@@ -29,11 +29,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		private static String backupConfigFilePath = Utils.sanConfigFileDir + @"\SANconfig.xml";
 		public const String rolesRegKeyName = "ServerRoles";
 		public const String rolesRegKey = @"Software\IxmeZo Group\MAN\ServerRoles";
-		Logger m_log;
+		ServerUtil.EventLogger m_log;
 
 		public SANServer()
 		{
-			m_log = new Logger();
+			m_log = new ServerUtil.EventLogger();
 			m_log.CreateLog("IxmeZo K2 Config");
 		}
 		
@@ -67,7 +67,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			}
 			catch (XmlException xmlE)
 			{
-				m_log.Write("failure to retrieve configuration file: " + xmlE.Message, Logger.EventSeverity.Warning);
+				m_log.Write("failure to retrieve configuration file: " + xmlE.Message, ServerUtil.EventLogger.EventSeverity.Warning);
 			}
 			catch (System.Security.SecurityException)
 			{
@@ -94,7 +94,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			}
 			catch (XmlException xmlE)
 			{
-				m_log.Write("failure to retrieve configuration file: " + xmlE.Message, Logger.EventSeverity.Warning);
+				m_log.Write("failure to retrieve configuration file: " + xmlE.Message, ServerUtil.EventLogger.EventSeverity.Warning);
 			}
 			catch (System.Security.SecurityException)
 			{
@@ -251,7 +251,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			}
 			catch (XmlException xmlE)
 			{
-				m_log.Write(xmlE.Message, Logger.EventSeverity.Warning);
+				m_log.Write(xmlE.Message, ServerUtil.EventLogger.EventSeverity.Warning);
 				softwareConfiguration = string.Empty;
 				return false;
 			}
@@ -363,23 +363,23 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			
 			if (dbServer)
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.StorageArea.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.DbServer.ToString());
 			}
 			if (fsServer)
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FileSystem.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FsServer.ToString());
 			}
 			if (iScsiBridge )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.ISCSIBridge.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.iSCSIBridge.ToString());
 			}
 			if (ftpServer )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FtpServer.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FTPServer.ToString());
 			}
 			if (nasServer )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.NasServer.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.NASServer.ToString());
 			}
 			return true;
 		}
@@ -411,27 +411,27 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			
 			if (httpServer)
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.HTTPServer.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.HttpServer.ToString());
 			}
 			if (fsServer)
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FileSystem.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FsServer.ToString());
 			}
 			if (advEncoder )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.Switcher.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.AdvancedEncoder.ToString());
 			}
 			if ( coreServices )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.CoreServices.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.CoreServicesServer.ToString());
 			}
 			if (ftpServer )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FtpServer.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.FTPServer.ToString());
 			}
 			if (nasServer )
 			{
-				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.NasServer.ToString());
+				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.NASServer.ToString());
 			}
 			return true;
 		}
@@ -628,7 +628,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		// Log the validation message. 
 		private void ValidationCallBack(object sender, ValidationEventArgs args) 
 		{ 
-			m_log.Write(args.Message, Logger.EventSeverity.Warning);
+			m_log.Write(args.Message, ServerUtil.EventLogger.EventSeverity.Warning);
 		}
 
 		

@@ -30,11 +30,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
         private const int DEFAULT_TOE_BANDWIDTH = 100;        
         
         private SNFSHelper m_snfsHelper = new SNFSHelper();
-        private Logger m_log;
+        private ServerUtil.EventLogger m_log;
         
         public Bridge()
         {
-            m_log = new Logger();
+            m_log = new ServerUtil.EventLogger();
             m_log.CreateLog("IxmeZo K2 Config");
         }
 
@@ -257,7 +257,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
             catch (ManagementException e)
             {
                 String message = String.Format("Error enumerating iSCSI HBAs : {0}", e.Message);
-                m_log.Write(message, Logger.EventSeverity.Error);
+                m_log.Write(message, ServerUtil.EventLogger.EventSeverity.Error);
                 return false;                
             }
             catch (Exception e)
@@ -343,7 +343,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			catch (ManagementException e) 
 			{
                 String message = String.Format("Error enumerating FC HBAs : {0}", e.Message);
-                m_log.Write(message, Logger.EventSeverity.Error);
+                m_log.Write(message, ServerUtil.EventLogger.EventSeverity.Error);
                 result =  "";
 			} 
 			catch (Exception e) 
@@ -450,7 +450,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                                 
                                 // Blank lines inside the exposed section are skipped rather than
                                 // ending the section.
-                                while ((line = rdr.ReadLine()) != null)
+                                while (line != null && line.Trim().ToLower().IndexOf("[MediaDriveUnexposedTargets]".Trim().ToLower()) == -1 && (line = rdr.ReadLine()) != null)
                                 {
                                     if (line != String.Empty &&
                                         line.Trim().ToLower().IndexOf("[MediaDriveUnexposedTargets]".Trim().ToLower()) == -1)

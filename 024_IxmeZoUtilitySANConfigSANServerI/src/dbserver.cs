@@ -23,11 +23,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
         private const string DB_REGISTRY_LOCATION = @"Software\IxmeZo Group\MAN\SQL Database";
         private const string SQL_SERVER_VERSION_PATH = "Software\\Microsoft\\MSSQLServer\\MSSQLServer\\CurrentVersion";
 
-        private Logger m_log;
+        private ServerUtil.EventLogger m_log;
 
 		public DbServer()
 		{
-			m_log = new Logger();
+			m_log = new ServerUtil.EventLogger();
 			m_log.CreateLog("IxmeZo K2 Config");
 		}
 

@@ -17,11 +17,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		const string reglabel_switchAddress = "EthernetSwitchIPAddress";
 		const string reglabel_redundant = "RedundantFSM";
 
-		private Logger m_log;
+		private ServerUtil.EventLogger m_log;
 
 		public FailoverMonitor()
 		{
-			m_log = new Logger();
+			m_log = new ServerUtil.EventLogger();
 			m_log.CreateLog("IxmeZo K2 Config");
 		}
 
