@@ -61,7 +61,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if ((this.platformID != PlatformID.Win32NT) || this.version.Major < 5 || this.version.Minor <= 0)
+			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
 				return true;
 
 			bool allowed = false;
@@ -130,7 +130,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if ((this.platformID != PlatformID.Win32NT) || this.version.Major < 5 || this.version.Minor <= 0)
+			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
 				return true;
 
 			bool allowed = false;
@@ -198,7 +198,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if ((this.platformID != PlatformID.Win32NT) || this.version.Major < 5 || this.version.Minor <= 0)
+			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
 				return true;
 
 			bool allowed = false;
@@ -266,7 +266,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if ((this.platformID != PlatformID.Win32NT) || this.version.Major < 5 || this.version.Minor <= 0)
+			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
 				return true;
 
 			bool allowed = false;
@@ -383,9 +383,9 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 									allow = true;
 								break;
 							case Permissions.Delete:
-								if (mpi.Write.Deny || mpi.FullControl.Deny)
+								if (mpi.Delete.Deny || mpi.FullControl.Deny)
 									return false;
-								else if (mpi.Write.Allow || mpi.FullControl.Allow)
+								else if (mpi.Delete.Allow || mpi.FullControl.Allow)
 									allow = true;
 								break;
 							default:

@@ -85,7 +85,7 @@ namespace IxmeZo.Mseries.AccountValidation
                 {
                     nLastError = Marshal.GetLastWin32Error();
                     Marshal.FreeHGlobal(pSid);
-                    throw new Exception(new Win32Exception(nLastError).Message);
+                    return;
                 }
 
                 // This first call passes empty buffers and zero sizes only to learn the required
