@@ -17,3 +17,7 @@ group "$host\\K2Administrators"
 user sanadmin 'BUILTIN\Administrators'
 user sank2admin "$host\\K2Administrators"
 user sanuser
+# media access tests (issue 5): BUILTIN\Administrators (no members) and MediaAccessTest's StandardUser, RestrictedUser
+group ixadmins
+user ixstandard
+user ixrestricted
