@@ -9,16 +9,17 @@ using IxmeZo.Mseries.AppServer;
 namespace IxmeZo.Tests
 {
 	/// <summary>
-	/// Starts the AppService in this process, as its program does, once for all tests, on a free
-	/// port set where the service and the client read it; the tests reach it through the client
-	/// library over loopback remoting.
+	/// Starts the AppService, as its program does, in an application domain of its own, once for
+	/// all tests, on a free port set where the service and the client read it; the tests reach it
+	/// through the client library over loopback remoting. InService runs a lambda that captures
+	/// nothing in the service's domain, to set or read the stand-ins' state there.
 	/// </summary>
 	[SetUpFixture]
 	public class AppServiceFixture
 	{
 		public const string User = "TESTDOM\\tester";
 		public const string Password = "secret";
-		private const string SettingsKey = "HKEY_LOCAL_MACHINE\\SOFTWARE\\IxmeZo Group\\IxmeZo AppService";
+		private static AppDomain serviceDomain;
 
 		[OneTimeSetUp]
 		public void StartAppService()
@@ -27,15 +28,43 @@ namespace IxmeZo.Tests
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			Registry.SetValue(SettingsKey, "Port", port);
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\IxmeZo Group\\IxmeZo AppService"))
+			{
+				key.SetValue("Port", port);
+				key.Flush();
+			}
 
-			Thread service = new Thread(() => Program.Main(new string[0]));
-			service.IsBackground = true;
-			service.Start();
+			serviceDomain = AppDomain.CreateDomain("AppService", null, AppDomain.CurrentDomain.SetupInformation);
+			serviceDomain.DoCallBack(StartInThisDomain);
 			for (int i = 0; i < 50 && !Connect().IsConnected(); i++)
 			{
 				Thread.Sleep(200);
 			}
+		}
+
+		private static void StartInThisDomain()
+		{
+			Thread service = new Thread(() => Program.Main(new string[0]));
+			service.IsBackground = true;
+			service.Start();
+		}
+
+		public static object InService(Func<object> call)
+		{
+			serviceDomain.SetData("call", call);
+			serviceDomain.DoCallBack(CallInThisDomain);
+			return serviceDomain.GetData("result");
+		}
+
+		public static void InService(Action call)
+		{
+			serviceDomain.DoCallBack(new CrossAppDomainDelegate(call));
+		}
+
+		private static void CallInThisDomain()
+		{
+			AppDomain domain = AppDomain.CurrentDomain;
+			domain.SetData("result", ((Func<object>)domain.GetData("call"))());
 		}
 
 		[OneTimeTearDown]

@@ -46,7 +46,7 @@ namespace IxmeZo.Tests
 			Assert.AreEqual(BootCode.ALIVE, code);
 			Assert.AreEqual(BootStage.RUNNING, stage);
 
-			StatusSvrClass.SetValue(_IdComp.serialNum, "SN-1234");
+			AppServiceFixture.InService(() => StatusSvrClass.SetValue(_IdComp.serialNum, "SN-1234"));
 			string val;
 			proxy.GetMSeriesIdInfo(IdComp.serialNum, out val);
 			Assert.AreEqual("SN-1234", val);
@@ -57,12 +57,12 @@ namespace IxmeZo.Tests
 		{
 			AppServerMgrProxy proxy = AppServiceFixture.Connect();
 			proxy.SystemRestart();
-			Assert.AreEqual("SystemRestart", StatusSvrClass.LastRequest);
+			Assert.AreEqual("SystemRestart", AppServiceFixture.InService(() => StatusSvrClass.LastRequest));
 			proxy.SystemShutdown();
-			Assert.AreEqual("SystemShutdown", StatusSvrClass.LastRequest);
+			Assert.AreEqual("SystemShutdown", AppServiceFixture.InService(() => StatusSvrClass.LastRequest));
 			sbyte args = 7;
 			proxy.SendSysMsg(3, ref args);
-			StringAssert.StartsWith("SendSysMsg 3", StatusSvrClass.LastRequest);
+			StringAssert.StartsWith("SendSysMsg 3", (string)AppServiceFixture.InService(() => StatusSvrClass.LastRequest));
 		}
 
 		[Test]

@@ -104,8 +104,7 @@ namespace IxmeZo.Tests
 		public void ConfigMgrBuildsItsXmlFromTheRegistryOnAServerWithRoles()
 		{
 			const string man = "HKEY_LOCAL_MACHINE\\Software\\IxmeZo Group\\MAN";
-			Registry.SetValue(man + "\\ServerRoles", "1", "FTPServer");
-			Registry.SetValue(man, "FtpServer", "fs1");
+			AppServiceFixture.InService(() => { Registry.SetValue(man + "\\ServerRoles", "1", "FTPServer"); Registry.SetValue(man, "FtpServer", "fs1"); });
 			try
 			{
 				IConfigMgr config = Session("RolesSuite").CreateConfigMgr("Tests");
@@ -118,9 +117,12 @@ namespace IxmeZo.Tests
 			}
 			finally
 			{
-				Registry.LocalMachine.DeleteSubKey("Software\\IxmeZo Group\\MAN\\ServerRoles", false);
-				using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\IxmeZo Group\\MAN", true))
-					key.DeleteValue("FtpServer", false);
+				AppServiceFixture.InService(() =>
+				{
+					Registry.LocalMachine.DeleteSubKey("Software\\IxmeZo Group\\MAN\\ServerRoles", false);
+					using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\IxmeZo Group\\MAN", true))
+						key.DeleteValue("FtpServer", false);
+				});
 			}
 		}
 
@@ -134,7 +136,7 @@ namespace IxmeZo.Tests
 			log.WriteSysMsg("Server", "system");
 			log.LogMsgEx(0x1234, EntryPtMsgType.eErrorMsg, "a.cs", 2, 0, "broken");
 			// Control, Editor, ChanStatus and ConfigMgr log through an interop log of their own in the service
-			new Interop.AppServerLog.AppServerLog().LogMsg(Interop.AppServerLog.EntryPointMsgType.eWarningMsg, 0, "Control: counter");
+			AppServiceFixture.InService(() => new Interop.AppServerLog.AppServerLog().LogMsg(Interop.AppServerLog.EntryPointMsgType.eWarningMsg, 0, "Control: counter"));
 
 			int count = 0;
 			Assert.AreEqual(new[] { "broken", "Control: counter" }, Texts(log.ReadLastMsg(2, ref count)));
@@ -186,11 +188,11 @@ namespace IxmeZo.Tests
 			dv.Initialize(1);
 			dv.Import("uml://V1/dv/take1", "NTSC");
 			dv.Export("uml://V1/dv/take2");
-			Assert.AreEqual(new object[] { true, "uml://V1/dv/take1", "uml://V1/dv/take2" }, new object[] { DVCaptureClass.Initialized, DVCaptureClass.LastImportUml, DVCaptureClass.LastExportUml });
+			Assert.AreEqual(new object[] { true, "uml://V1/dv/take1", "uml://V1/dv/take2" }, AppServiceFixture.InService(() => new object[] { DVCaptureClass.Initialized, DVCaptureClass.LastImportUml, DVCaptureClass.LastExportUml }));
 			dv.Run();
-			Assert.AreEqual("Run", DVCaptureClass.TransportState);
+			Assert.AreEqual("Run", AppServiceFixture.InService(() => DVCaptureClass.TransportState));
 			dv.ShuttleReverse(2);
-			Assert.AreEqual("ShuttleReverse", DVCaptureClass.TransportState);
+			Assert.AreEqual("ShuttleReverse", AppServiceFixture.InService(() => DVCaptureClass.TransportState));
 			dv.SeekTimecode("00:01:02:03");
 			string timecode;
 			dv.GetTimecode(out timecode);
@@ -204,7 +206,7 @@ namespace IxmeZo.Tests
 		public void ExportIsZippedReadInPiecesAndClosed()
 		{
 			AppServerMgrProxy proxy = AppServiceFixture.Connect();
-			StatusSvrClass.SetValue(_IdComp.model, "M-4");
+			AppServiceFixture.InService(() => StatusSvrClass.SetValue(_IdComp.model, "M-4"));
 			IAppServer session = proxy.CreateAppServer("ExportSuite", "Tests", out bool isNew);
 			session.CreateLog("Tests").LogMsg(EntryPtMsgType.eStatusMsg, 0, "before export");
 			string config;

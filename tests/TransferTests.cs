@@ -25,8 +25,13 @@ namespace IxmeZo.Tests
 
 		private static void RegisterMxf()
 		{
-			PluginManagerClass.RegisterPlugin(Mxf, new[] { "mxf" }, new[] { "MXF file" }, new[] { "wav" }, new[] { "WAV audio" },
-				"MxfConfig.dll", new[] { "clip" }, new[] { "DV25" });
+			AppServiceFixture.InService(() => PluginManagerClass.RegisterPlugin(Mxf, new[] { "mxf" }, new[] { "MXF file" }, new[] { "wav" }, new[] { "WAV audio" },
+				"MxfConfig.dll", new[] { "clip" }, new[] { "DV25" }));
+		}
+
+		private static string[] EngineCredentials()
+		{
+			return (string[])AppServiceFixture.InService(() => new[] { XfrQueueClass.CredentialsUser, XfrQueueClass.CredentialsPassword, XfrQueueClass.CredentialsDomain });
 		}
 
 		private static int State(IXfrQueue queue, int token)
@@ -82,13 +87,13 @@ namespace IxmeZo.Tests
 		{
 			IXfrQueue queue = Session().CreateXfrQueue("Tests");
 			Assert.AreEqual(new[] { "tester", "secret", "TESTDOM" },
-				new[] { XfrQueueClass.CredentialsUser, XfrQueueClass.CredentialsPassword, XfrQueueClass.CredentialsDomain });
+				EngineCredentials());
 
 			UserCredentials2 encrypted = new UserCredentials2("ops", "pw2", "OPSDOM", false);
 			Assert.AreNotEqual("pw2", encrypted.Password);
 			((IXfrQueue2)queue).SetUserCredentials(encrypted.User, encrypted.Password, encrypted.Domain, true);
 			Assert.AreEqual(new[] { "ops", "pw2", "OPSDOM" },
-				new[] { XfrQueueClass.CredentialsUser, XfrQueueClass.CredentialsPassword, XfrQueueClass.CredentialsDomain });
+				EngineCredentials());
 			int token;
 			object user;
 			queue.AddXfrItem("file:///clips/e.mxf", "uml://C1/e", "copy", out token);
@@ -96,7 +101,7 @@ namespace IxmeZo.Tests
 			Assert.AreEqual("ops", user);
 
 			Assert.Throws<ArgumentException>(() => ((IXfrQueue2)queue).SetUserCredentials(encrypted.User, "", encrypted.Domain, true));
-			Assert.AreEqual("pw2", XfrQueueClass.CredentialsPassword);
+			Assert.AreEqual("pw2", EngineCredentials()[1]);
 		}
 
 		[Test]
@@ -127,26 +132,19 @@ namespace IxmeZo.Tests
 		{
 			RegisterMxf();
 			IPluginManager plugins = Session().CreateXfrQueue("Tests").GetPluginMgrInterface();
-			XfrQueueClass.Disconnect();
+			AppServiceFixture.InService(() => XfrQueueClass.Disconnect());
 			int supported;
 			plugins.AssetTypeSupported(Mxf, "clip", out supported);
 			Assert.AreEqual(1, supported);
 		}
 
 		/// <summary>
-		/// A remoting proxy over TCP to the AppService's object at uri, as a client elsewhere holds
-		/// it: the pass-through proxies take only such proxies, and in this process Mono hands a
-		/// returned server object back as itself.
+		/// A remoting proxy over TCP to the AppService's object at uri.
 		/// </summary>
 		private static T OverTcp<T>(string uri)
 		{
 			object port = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\IxmeZo Group\\IxmeZo AppService", "Port", 0);
 			return (T)RemotingServices.Connect(typeof(T), "tcp://localhost:" + port + "/" + uri.TrimStart('/'));
-		}
-
-		private static T OverTcp<T>(object serverObject)
-		{
-			return OverTcp<T>(RemotingServices.Marshal((MarshalByRefObject)serverObject).URI);
 		}
 
 		[Test]
@@ -157,14 +155,14 @@ namespace IxmeZo.Tests
 			IAppServer server = OverTcp<IAppServerMgr>("IAppServerMgr").CreateAppServer("localhost", "PassThruSuite", "localhost", "tester", out isNew);
 			IXfrQueue serverQueue = server.CreateXfrQueue("Tests");
 
-			TransferPassThruProxy queue = new TransferPassThruProxy(60, OverTcp<IXfrQueue>(serverQueue), null);
+			TransferPassThruProxy queue = new TransferPassThruProxy(60, serverQueue, null);
 			int token;
 			object srcUml;
 			queue.AddXfrItem("file:///clips/f.mxf", "uml://C3/f", "copy", out token);
 			queue.GetXfrItemProperty(token, "srcUml", out srcUml);
 			Assert.AreEqual("file:///clips/f.mxf", srcUml);
 
-			PluginManagerPassThruProxy plugins = new PluginManagerPassThruProxy(60, OverTcp<IPluginManager>(serverQueue.GetPluginMgrInterface()));
+			PluginManagerPassThruProxy plugins = new PluginManagerPassThruProxy(60, serverQueue.GetPluginMgrInterface());
 			string umlType;
 			plugins.GetUmlFileType("news.mxf", out umlType);
 			Assert.AreEqual(Mxf, umlType);

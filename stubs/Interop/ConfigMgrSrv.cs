@@ -3,13 +3,12 @@
 // from SetOwnerInfo belongs to the instance. The configuration is "<Config/>" until SetConfigXml gives another.
 // A channel's definition is the first element <Channel> in the configuration whose attribute number (AllocateChannel)
 // or name (AllocateChannelByName) matches; "" when there is none.
-// SetConfigXml takes a configuration only from a call that carries the caller's credentials (ConfigMgrProxy puts them
-// in the call context slot "UserCredentials" for it) and refuses any other with UnauthorizedAccessException.
+// SetConfigXml takes a configuration only from an owner that signed in (a user token from SetOwnerInfo) and refuses
+// any other with UnauthorizedAccessException.
 // IAppServerLogOwner is Interop.AppServerLog's: 009 ConfigMgr.cs imports both namespaces and casts to it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Runtime.Remoting.Messaging;
 using System.Xml;
 using Interop.AppServerLog;
 
@@ -66,8 +65,8 @@ namespace Interop.ConfigMgrSrv
 
 		public void SetConfigXml(object xmlData)
 		{
-			if (CallContext.GetData("UserCredentials") == null)
-				throw new UnauthorizedAccessException("SetConfigXml: the call carries no credentials");
+			if (userToken == 0)
+				throw new UnauthorizedAccessException("SetConfigXml: the owner has not signed in");
 			lock (sync)
 				configXml = xmlData as string ?? "";
 		}
