@@ -130,7 +130,7 @@ namespace IxmeZo.Mseries.AppServer
 				isNewConnection = (access.ControlBroker == null);
 				if (isNewConnection)
 				{
-					ControlBroker broker = new ControlBroker(this, app, clientHostName);
+					ControlBroker broker = new ControlBroker(access, this, app, clientHostName);
 					broker.CreateController(access.ChanIndex, suite, app, guid, userCredentials);
 					access.ControlBroker = broker;
 					access.Controller = broker;
@@ -144,13 +144,10 @@ namespace IxmeZo.Mseries.AppServer
 		{
 			lock (access)
 			{
+				// closing disposes the broker, which frees the channel
 				if (access.ControlBroker != null && access.ControlBroker.Owner == this)
 				{
 					access.ControlBroker.CloseChannel();
-					access.ControlBroker.Dispose();
-					access.ControlBroker = null;
-					access.Controller = null;
-					access.Protocol = "";
 				}
 				lock (channels) { channels.Remove(access); }
 			}

@@ -202,7 +202,7 @@ namespace IxmeZo.Mseries.AppServer
 			{
 				if (access.ControlBroker == null)
 				{
-					ControlBroker broker = new ControlBroker(null, "", "");
+					ControlBroker broker = new ControlBroker(access, null, "", "");
 					broker.CreateController(chanIndex, "", "", uuid, CallerCredentials);
 					access.ControlBroker = broker;
 					access.Controller = broker;

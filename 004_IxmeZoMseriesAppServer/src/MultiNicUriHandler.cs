@@ -69,7 +69,7 @@ namespace IxmeZo.Mseries.AppServer
 
 			// An object with no recorded client host name, or an unlisted type, is marshaled as
 			// is.
-			if (clientHostName.Length == 0)
+			if (String.IsNullOrEmpty(clientHostName))
 				return;
 
 			for (int j = or.ChannelInfo.ChannelData.GetLowerBound(0); j <= or.ChannelInfo.ChannelData.GetUpperBound(0); j++)
