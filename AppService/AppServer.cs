@@ -100,15 +100,17 @@ namespace IxmeZo.Mseries.AppServer
 
 		public void CloseConnection()
 		{
+			object[] held;
 			lock (channels)
 			{
 				if (closed)
 					return;
 				closed = true;
-				foreach (ControlAccess access in channels.ToArray())
-				{
-					FreeChannel(access);
-				}
+				held = channels.ToArray();
+			}
+			foreach (ControlAccess access in held)
+			{
+				FreeChannel(access);
 			}
 			appServerMgr.UnreservePermissionsDialogLock(this);
 			appServerMgr.RemoveAppServer(this);
