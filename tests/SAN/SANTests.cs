@@ -32,6 +32,13 @@ namespace IxmeZo.SANTests
 		{
 			string dir = TestContext.CurrentContext.TestDirectory;
 			Environment.CurrentDirectory = dir;
+			// a registry of its own, new each run, that the stand-in tools share: not the one the other test project uses at the same time
+			string registry = Path.Combine(dir, "registry");
+			if (Directory.Exists(registry))
+			{
+				Directory.Delete(registry, true);
+			}
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
 			// the folder 023 Utils.sanConfigFileDir takes first: the backup then lands here, not in /usr
 			Directory.CreateDirectory(Utils.defaultFileDir);
 			Environment.SetEnvironmentVariable("IXMEZO_SIGNIN_CONF", Path.Combine(dir, "signin-test.conf"));
@@ -41,6 +48,8 @@ namespace IxmeZo.SANTests
 			{
 				key.SetValue("InstallDir", Path.Combine(dir, "snfs"));
 			}
+			// the iSCSI bridge driver is installed: its parameters key, which GetISCSIHBAConfiguration reads, is there
+			Registry.LocalMachine.CreateSubKey(@"System\CurrentControlSet\Services\gibr\Parameters").Close();
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			port = ((IPEndPoint)listener.LocalEndpoint).Port;
