@@ -309,19 +309,7 @@ namespace IxmeZo.Mseries.AppServer
 
 		public bool IsValidProtocolUser(string user, string password, string domain)
 		{
-			try
-			{
-				using (new UserCredentials2(user, password, domain, false).Authenticate()) { }
-				return true;
-			}
-			catch (AuthenticationException)
-			{
-				return false;
-			}
-			catch (ImpersonationException)
-			{
-				return false;
-			}
+			return AppServerMgr.Passes(new UserCredentials2(user, password, domain, false).Authenticate);
 		}
 
 		#endregion

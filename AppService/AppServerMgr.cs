@@ -130,31 +130,23 @@ namespace IxmeZo.Mseries.AppServer
 		public bool IsUserAuthenticated()
 		{
 			UserCredentials2 uc = CallerCredentials;
-			if (uc == null)
-				return false;
-			try
-			{
-				using (uc.Authenticate()) { }
-				return true;
-			}
-			catch (AuthenticationException)
-			{
-				return false;
-			}
-			catch (ImpersonationException)
-			{
-				return false;
-			}
+			return uc != null && Passes(uc.Authenticate);
 		}
 
 		public bool IsUserInRole(string role)
 		{
 			UserCredentials2 uc = CallerCredentials;
-			if (uc == null)
-				return false;
+			return uc != null && Passes(() => uc.IsInRole(role));
+		}
+
+		/// <summary>
+		/// Runs a sign-in or role check of UserCredentials2; a refused one is false.
+		/// </summary>
+		internal static bool Passes(Func<IDisposable> check)
+		{
 			try
 			{
-				using (uc.IsInRole(role)) { }
+				using (check()) { }
 				return true;
 			}
 			catch (NotInRoleException)
