@@ -1,6 +1,6 @@
 // Stand-in for the engine's COM server statussvr (the M-series status server), kept plain. The state is the
 // machine's, so every StatusSvrClass in the process shares it (static): the system mode set is read back; restart,
-// shutdown, shell and system-message requests do nothing but are recorded in Requests (LastRequest is the latest);
+// shutdown, shell and system-message requests do nothing but are recorded (LastRequest is the latest);
 // a running stand-in reports RUNNING / ALIVE; GetValue answers "" for an id component unless SetValue gave it one.
 // The enum numbers are those of IxmeZo.Mseries.Status.BootStage/BootCode/IdComp, which Status.cs casts by value.
 using System;
@@ -63,8 +63,6 @@ namespace Interop.statussvr
 		static readonly List<string> requests = new List<string>();
 		static readonly Dictionary<_IdComp, string> values = new Dictionary<_IdComp, string>();
 		static int systemMode;
-
-		public static string[] Requests { get { lock (sync) return requests.ToArray(); } }
 
 		public static string LastRequest { get { lock (sync) return requests.Count > 0 ? requests[requests.Count - 1] : ""; } }
 

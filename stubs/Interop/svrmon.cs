@@ -1,11 +1,8 @@
 // Stand-in for the engine's COM server svrmon (the server monitor that Status.cs uses on a K2 server), kept plain.
-// The state is the machine's, so every SvrMonClass in the process shares it (static): system-message requests do
-// nothing but are recorded in Requests (LastRequest is the latest); a running stand-in reports RUNNING / ALIVE;
-// GetValue answers "" for an id component unless SetValue gave it one.
+// The state is the machine's, the one that the statussvr stand-in keeps: system messages are recorded there and id
+// components are answered from there; a running stand-in reports RUNNING / ALIVE.
 // The enum numbers are those of IxmeZo.Mseries.Status.BootStage/BootCode/IdComp, which Status.cs casts by value.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 
 namespace Interop.svrmon
 {
@@ -54,24 +51,9 @@ namespace Interop.svrmon
 
 	public class SvrMonClass : MarshalByRefObject, SvrMon, ISvrInfo, ISvrSysMsg
 	{
-		static readonly object sync = new object();
-		static readonly List<string> requests = new List<string>();
-		static readonly Dictionary<_IdComp, string> values = new Dictionary<_IdComp, string>();
-
-		public static string[] Requests { get { lock (sync) return requests.ToArray(); } }
-
-		public static string LastRequest { get { lock (sync) return requests.Count > 0 ? requests[requests.Count - 1] : ""; } }
-
-		public static void SetValue(_IdComp idc, string val)
-		{
-			lock (sync)
-				values[idc] = val ?? "";
-		}
-
 		public void SendSysMsg(int msg, ref sbyte args)
 		{
-			lock (sync)
-				requests.Add(string.Format(CultureInfo.InvariantCulture, "SendSysMsg {0} {1}", msg, args));
+			new Interop.statussvr.StatusSvrClass().SendSysMsg(msg, ref args);
 		}
 
 		public void GetStatus(out _BootStage stage, out _BootCode code)
@@ -82,9 +64,7 @@ namespace Interop.svrmon
 
 		public void GetValue(_IdComp idc, out string val)
 		{
-			lock (sync)
-				if (!values.TryGetValue(idc, out val))
-					val = "";
+			new Interop.statussvr.StatusSvrClass().GetValue((Interop.statussvr._IdComp)idc, out val);
 		}
 	}
 }
