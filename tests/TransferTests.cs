@@ -138,21 +138,14 @@ namespace IxmeZo.Tests
 			Assert.AreEqual(1, supported);
 		}
 
-		/// <summary>
-		/// A remoting proxy over TCP to the AppService's object at uri.
-		/// </summary>
-		private static T OverTcp<T>(string uri)
-		{
-			object port = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\IxmeZo Group\\IxmeZo AppService", "Port", 0);
-			return (T)RemotingServices.Connect(typeof(T), "tcp://localhost:" + port + "/" + uri.TrimStart('/'));
-		}
-
 		[Test]
 		public void PassThruProxiesForwardToTheRemoteQueueAndPluginManager()
 		{
 			RegisterMxf();
 			bool isNew;
-			IAppServer server = OverTcp<IAppServerMgr>("IAppServerMgr").CreateAppServer("localhost", "PassThruSuite", "localhost", "tester", out isNew);
+			object port = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\IxmeZo Group\\IxmeZo AppService", "Port", 0);
+			IAppServerMgr appServerMgr = (IAppServerMgr)RemotingServices.Connect(typeof(IAppServerMgr), "tcp://localhost:" + port + "/IAppServerMgr");
+			IAppServer server = appServerMgr.CreateAppServer("localhost", "PassThruSuite", "localhost", "tester", out isNew);
 			IXfrQueue serverQueue = server.CreateXfrQueue("Tests");
 
 			TransferPassThruProxy queue = new TransferPassThruProxy(60, serverQueue, null);
