@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml.Linq;
 using Microsoft.Win32;
@@ -10,6 +11,7 @@ using IxmeZo.Mseries.AppServer;
 using IxmeZo.Mseries.AppServerLog;
 using IxmeZo.Mseries.ChanStatus;
 using IxmeZo.Mseries.ConfigMgr;
+using IxmeZo.Mseries.Control;
 using IxmeZo.Mseries.DVCapture;
 using DVCaptureClass = Interop.IEEE1394Srv.DVCaptureClass;
 using Interop.statussvr;
@@ -46,15 +48,28 @@ namespace IxmeZo.Tests
 		[Test]
 		public void ChanStatusReportsWhatTheChannelHolds()
 		{
-			IChanStatus status = Session("StatusSuite").CreateChanStatus("Tests", "C2");
+			IAppServer session = Session("StatusSuite");
+			IChanStatus status = session.CreateChanStatus("Tests", "C2");
 			Assert.AreEqual(1, status.ChannelNum);
 			status.ChannelName = "Two";
 			status.SetText(3, "on air");
 			Assert.AreEqual(new object[] { "Two", "on air" }, new[] { status.GetStatus("ChannelName"), status.GetStatus("Text3") });
+			Assert.AreEqual("Two", session.CreateChanStatus("Tests", "C2").ChannelName);
+			Assert.AreEqual("", session.CreateChanStatus("Tests", "C3").ChannelName);
 			status.MonitorMode = "full";
-			int start = 0, end;
+			int start = 0, end, later;
 			Assert.AreEqual("full", status.GetStatusRange("MonitorMode", ref start, out end));
 			Assert.Greater(end, start);
+
+			// The channel's state is what its controller did
+			bool isNew;
+			ISimplePlayerRecorder player = (ISimplePlayerRecorder)session.CreateController("Tests", "C2", out isNew);
+			player.Load("V://news/story1");
+			player.Play();
+			Assert.AreEqual(new object[] { "playing", "V://news/story1" }, new[] { status.GetStatus("State"), status.GetStatus("Uri") });
+			status.GetStatusRange("State", ref start, out later);
+			Assert.Greater(later, end);
+			session.CloseController("C2");
 
 			byte[] jpeg = { 0xFF, 0xD8, 0x01 };
 			status.SetThumbnail(jpeg);
@@ -96,6 +111,7 @@ namespace IxmeZo.Tests
 			bool isNew;
 			IConfigMgr anonymousConfig = anonymous.CreateAppServer("AnonymousSuite", "Tests", out isNew).CreateConfigMgr("Tests");
 			Assert.Throws<UnauthorizedAccessException>(() => anonymousConfig.SetConfigXml("<Config/>"));
+			Assert.Throws<COMException>(() => config.SetConfigXml("<Config><Channel number=\"0\""));
 			config.GetConfigXml(out read);
 			StringAssert.Contains("Three", read);
 		}

@@ -193,10 +193,12 @@ namespace IxmeZo.Tests
 			int state, rate, percent;
 			uint err;
 			browser.FtpStatus(token, out state, out err, out rate, out percent);
-			Assert.AreEqual(HostBrowserClass.FtpPending, state);
+			Assert.AreEqual(FtpState.Pending, (FtpState)state);
 			browser.FtpAbort(token);
 			browser.FtpStatus(token, out state, out err, out rate, out percent);
-			Assert.AreEqual(HostBrowserClass.FtpAborted, state);
+			Assert.AreEqual(FtpState.Aborted, (FtpState)state);
+			browser.FtpStatus(token + 1000, out state, out err, out rate, out percent);
+			Assert.AreEqual(FtpState.Unknown, (FtpState)state);
 			Assert.IsFalse(browser.ConnectDrive("Z:", "ops", "pw", "", false));
 		}
 	}

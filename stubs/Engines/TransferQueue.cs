@@ -5,8 +5,9 @@
 // the engine's, so the last SetUserCredentials of any session holds. Disconnect() stands for the
 // connection to the engine's server being lost: an XfrQueue object made before it hands out no
 // plug-in manager (it fails as a COM object whose server has gone does); a new one works.
-// States, as GetProgressInfo and FtpStatus report them: 0 = no such token, 1 = queued (FTP:
-// pending), 2 = aborted.
+// States, as GetProgressInfo reports them: 0 = no such token, 1 = queued, 2 = aborted. FtpStatus
+// reports FtpState's: a transfer, which is not run, stays Pending until it is aborted (Aborted); an
+// unknown token is Unknown.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -319,9 +320,7 @@ namespace Interop.TransferQueueSrv
 
 	public class HostBrowserClass : MarshalByRefObject, IHostBrowser
 	{
-		public const int FtpNone = 0, FtpPending = 1, FtpAborted = 2;
-
-		private static readonly Dictionary<int, int> ftpStates = new Dictionary<int, int>();
+		private static readonly Dictionary<int, FtpState> ftpStates = new Dictionary<int, FtpState>();
 		private static int lastFtpToken;
 
 		public string LocalHost { get { return Dns.GetHostName(); } }
@@ -446,7 +445,7 @@ namespace Interop.TransferQueueSrv
 		{
 			lock (ftpStates)
 			{
-				ftpStates[++lastFtpToken] = FtpPending;
+				ftpStates[++lastFtpToken] = FtpState.Pending;
 				return lastFtpToken;
 			}
 		}
@@ -466,7 +465,7 @@ namespace Interop.TransferQueueSrv
 			lock (ftpStates)
 			{
 				if (ftpStates.ContainsKey(token))
-					ftpStates[token] = FtpAborted;
+					ftpStates[token] = FtpState.Aborted;
 			}
 		}
 
@@ -474,8 +473,8 @@ namespace Interop.TransferQueueSrv
 		{
 			lock (ftpStates)
 			{
-				if (!ftpStates.TryGetValue(token, out state))
-					state = FtpNone;
+				FtpState ftpState;
+				state = (int)(ftpStates.TryGetValue(token, out ftpState) ? ftpState : FtpState.Unknown);
 			}
 			errCode = 0;
 			curRate = percent = 0;

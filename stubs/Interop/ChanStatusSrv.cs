@@ -1,9 +1,11 @@
-// Stand-in for the engine's COM server ChanStatusSrv (channel status), kept plain: each instance keeps what it is
-// told (channel, monitor mode, status template, texts, thumbnail, monitor info, owner) and answers from it.
+// Stand-in for the engine's COM server ChanStatusSrv (channel status), kept plain. What it is told (channel name,
+// monitor mode, status template, texts, thumbnail, monitor info) belongs to the channel set by ChannelNum, and is kept
+// in the shared Engine store, where the ControlSrv stand-in keeps that channel's state (channel n is Engine's "n").
 // GetStatus takes a query that names a stored value (ChannelName, ChannelNum, MonitorMode, StatusTemplate,
-// Thumbnail, or Text<n> for the text set at index n, case ignored) and answers "" for anything else.
+// Thumbnail, or Text<n> for the text set at index n, case ignored); any other query is answered as the controller's
+// GetStatus answers it for the channel (State, Uri, ...), and "" when that has nothing.
+// The owner info from SetOwnerInfo belongs to the instance.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace Interop.ChanStatusSrv
@@ -30,115 +32,110 @@ namespace Interop.ChanStatusSrv
 
 	public class ChanStatusClass : MarshalByRefObject, IChanStatus, IAppServerLogOwner
 	{
-		readonly object sync = new object();
-		readonly Dictionary<int, string> texts = new Dictionary<int, string>();
-		string channelName = "", monitorMode = "", statusTemplate = "";
 		string suite = "", user = "", app = "", appServerUuid = "";
-		int channelNum, chanMask, userToken, left, top, width, height, monitorHwnd;
-		object thumbnail;
-		int updateNum;
+		int channelNum, chanMask, userToken;
+
+		Engine.Channel Chan => Engine.GetChannel(Engine.Text(channelNum));
 
 		public void SetOwnerInfo(string suite, string user, string app, string appServerUuid, int chanMask, int userToken)
 		{
-			lock (sync)
+			lock (Engine.Sync)
 			{
 				this.suite = suite ?? ""; this.user = user ?? ""; this.app = app ?? ""; this.appServerUuid = appServerUuid ?? "";
 				this.chanMask = chanMask; this.userToken = userToken;
 			}
 		}
 
+		string Value(string name)
+		{
+			lock (Engine.Sync)
+				return Chan.Status.TryGetValue(name, out object value) ? (string)value : "";
+		}
+
+		// Every change counts one update of the channel.
+		void Change(Action<Engine.Channel> change)
+		{
+			lock (Engine.Sync)
+			{
+				change(Chan);
+				Chan.Updates++;
+			}
+		}
+
 		public string ChannelName
 		{
-			get { lock (sync) return channelName; }
-			set { lock (sync) { channelName = value ?? ""; updateNum++; } }
+			get { return Value("ChannelName"); }
+			set { Change(c => c.Status["ChannelName"] = value ?? ""); }
 		}
 
 		public int ChannelNum
 		{
-			get { lock (sync) return channelNum; }
-			set { lock (sync) { channelNum = value; updateNum++; } }
+			get { lock (Engine.Sync) return channelNum; }
+			set { lock (Engine.Sync) channelNum = value; }
 		}
 
 		public string MonitorMode
 		{
-			get { lock (sync) return monitorMode; }
-			set { lock (sync) { monitorMode = value ?? ""; updateNum++; } }
+			get { return Value("MonitorMode"); }
+			set { Change(c => c.Status["MonitorMode"] = value ?? ""); }
 		}
 
 		public string StatusTemplate
 		{
-			get { lock (sync) return statusTemplate; }
-			set { lock (sync) { statusTemplate = value ?? ""; updateNum++; } }
+			get { return Value("StatusTemplate"); }
+			set { Change(c => c.Status["StatusTemplate"] = value ?? ""); }
 		}
 
 		public void SetText(int textIndex, string text)
 		{
-			lock (sync) { texts[textIndex] = text ?? ""; updateNum++; }
+			Change(c => c.Status["Text" + textIndex.ToString(CultureInfo.InvariantCulture)] = text ?? "");
 		}
 
 		public void SetThumbnail(object jpeg)
 		{
-			lock (sync) { thumbnail = jpeg; updateNum++; }
+			Change(c => c.Status["Thumbnail"] = jpeg);
 		}
 
 		public void ClearThumbnail()
 		{
-			lock (sync) { thumbnail = null; updateNum++; }
+			Change(c => c.Status.Remove("Thumbnail"));
 		}
 
 		public void SetMonitorInfo(int left, int top, int width, int height, int monitorHwnd)
 		{
-			lock (sync)
-			{
-				this.left = left; this.top = top; this.width = width; this.height = height; this.monitorHwnd = monitorHwnd;
-				updateNum++;
-			}
+			Change(c => c.Monitor = new[] { left, top, width, height, monitorHwnd });
 		}
 
 		// Gives back the rectangle and, as the result, the monitor window handle set by SetMonitorInfo (0 before).
 		public int GetMonitorInfo(out int left, out int top, out int width, out int height)
 		{
-			lock (sync)
-			{
-				left = this.left; top = this.top; width = this.width; height = this.height;
-				return monitorHwnd;
-			}
+			int[] m;
+			lock (Engine.Sync)
+				m = Chan.Monitor ?? new int[5];
+			left = m[0]; top = m[1]; width = m[2]; height = m[3];
+			return m[4];
 		}
 
 		public object GetStatus(string statusQuery)
 		{
 			string q = (statusQuery ?? "").Trim();
-			lock (sync)
+			lock (Engine.Sync)
 			{
-				if (Is(q, "ChannelName")) return channelName;
-				if (Is(q, "ChannelNum")) return channelNum.ToString(CultureInfo.InvariantCulture);
-				if (Is(q, "MonitorMode")) return monitorMode;
-				if (Is(q, "StatusTemplate")) return statusTemplate;
-				if (Is(q, "Thumbnail")) return thumbnail ?? "";
-				int index;
-				string text;
-				if (q.StartsWith("Text", StringComparison.OrdinalIgnoreCase)
-					&& int.TryParse(q.Substring(4), NumberStyles.Integer, CultureInfo.InvariantCulture, out index)
-					&& texts.TryGetValue(index, out text))
-					return text;
-				return "";
+				if (string.Equals(q, "ChannelNum", StringComparison.OrdinalIgnoreCase))
+					return channelNum.ToString(CultureInfo.InvariantCulture);
+				return Chan.Status.TryGetValue(q, out object value) ? value : Chan.Query("main", q) ?? "";
 			}
 		}
 
-		// Every change made through this instance counts one update; endUpdateNum is the current count and the
-		// answer is that of GetStatus. startUpdateNum is left as given.
+		// endUpdateNum is the channel's count of changes and the answer is that of GetStatus. startUpdateNum is left
+		// as given.
 		public object GetStatusRange(string statusQuery, ref int startUpdateNum, out int endUpdateNum)
 		{
-			lock (sync)
+			lock (Engine.Sync)
 			{
-				endUpdateNum = updateNum;
+				endUpdateNum = Chan.Updates;
 				return GetStatus(statusQuery);
 			}
-		}
-
-		static bool Is(string query, string name)
-		{
-			return string.Equals(query, name, StringComparison.OrdinalIgnoreCase);
 		}
 	}
 }

@@ -4,11 +4,13 @@
 // A channel's definition is the first element <Channel> in the configuration whose attribute number (AllocateChannel)
 // or name (AllocateChannelByName) matches; "" when there is none.
 // SetConfigXml takes a configuration only from an owner that signed in (a user token from SetOwnerInfo) and refuses
-// any other with UnauthorizedAccessException.
+// any other with UnauthorizedAccessException; it refuses a configuration that ValidateConfigXml refuses with a
+// COMException (E_INVALIDARG) and keeps the one it had.
 // IAppServerLogOwner is Interop.AppServerLog's: 009 ConfigMgr.cs imports both namespaces and casts to it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Xml;
 using Interop.AppServerLog;
 
@@ -67,6 +69,8 @@ namespace Interop.ConfigMgrSrv
 		{
 			if (userToken == 0)
 				throw new UnauthorizedAccessException("SetConfigXml: the owner has not signed in");
+			if (!ValidateConfigXml(ref xmlData))
+				throw new COMException("SetConfigXml: the configuration is not valid XML", unchecked((int)0x80070057));
 			lock (sync)
 				configXml = xmlData as string ?? "";
 		}

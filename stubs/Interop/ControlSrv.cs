@@ -190,6 +190,7 @@ namespace Interop.ControlSrv
 			lock (Engine.Sync)
 			{
 				action(Chan.Head(head));
+				chan.Updates++;
 			}
 		}
 
@@ -237,19 +238,7 @@ namespace Interop.ControlSrv
 			h.Editor = null;
 		});
 
-		private object Query(string head, string query) => Get(head, h =>
-		{
-			object v;
-			if (string.Equals(query, "State", StringComparison.OrdinalIgnoreCase))
-			{
-				return h.State;
-			}
-			if (string.Equals(query, "Uri", StringComparison.OrdinalIgnoreCase))
-			{
-				return h.Uri;
-			}
-			return h.Props.TryGetValue(query, out v) || chan.Props.TryGetValue(query, out v) ? v : null;
-		});
+		private object Query(string head, string query) => Get(head, h => chan.Query(head, query));
 
 		private object Editor(string head) => Get(head, h =>
 		{
@@ -312,6 +301,7 @@ namespace Interop.ControlSrv
 			lock (Engine.Sync)
 			{
 				Chan.Props[propertyName] = propertyValue;
+				chan.Updates++;
 			}
 		}
 
@@ -346,6 +336,7 @@ namespace Interop.ControlSrv
 			{
 				Chan.Volume = volume;
 				chan.Bin = bin;
+				chan.Updates++;
 			}
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for the video engine's in-memory state shared by the stand-ins of its COM servers
-// ControlSrv, EditMgr, EventServerLib and MediaMgrSrv. Kept plain, not the engine: it holds only
+// ControlSrv, ChanStatusSrv, EditMgr, EventServerLib and MediaMgrSrv. Kept plain, not the engine: it holds only
 // what those stand-ins were told (volumes, bins, assets, channels, open editors) and nothing else.
 using System;
 using System.Collections.Generic;
@@ -56,6 +56,11 @@ namespace Interop
 			public readonly Dictionary<string, object> Props = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 			public readonly Dictionary<string, Head> Heads = new Dictionary<string, Head>();
 			public EventServerLib.ScheduleEditorClass Schedule;
+			// Kept by the ChanStatusSrv stand-in: its values by query name, and the monitor info.
+			public readonly Dictionary<string, object> Status = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+			public int[] Monitor;
+			// The number of changes made to the channel, through a controller or a channel status object.
+			public int Updates;
 
 			public Head Head(string name)
 			{
@@ -65,6 +70,22 @@ namespace Interop
 					Heads[name] = h = new Head();
 				}
 				return h;
+			}
+
+			// A head's "State", "Uri", a stored head setting, then a channel property; null for anything else.
+			public object Query(string head, string query)
+			{
+				Head h = Head(head);
+				object v;
+				if (string.Equals(query, "State", StringComparison.OrdinalIgnoreCase))
+				{
+					return h.State;
+				}
+				if (string.Equals(query, "Uri", StringComparison.OrdinalIgnoreCase))
+				{
+					return h.Uri;
+				}
+				return h.Props.TryGetValue(query, out v) || Props.TryGetValue(query, out v) ? v : null;
 			}
 		}
 
