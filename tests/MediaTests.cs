@@ -147,6 +147,10 @@ namespace IxmeZo.Tests
 			string xml;
 			mm.GetEditor(uri, OpenMode.ReadOnly).GetXml(null, out xml);
 			Assert.AreEqual(1, XElement.Parse(xml).Elements("Section").Count());
+
+			// Disposing the manager disposes its editors and ends the remote session
+			mm.Dispose();
+			Assert.AreEqual(sessions, mgr.AppServerCount);
 		}
 
 		[Test]

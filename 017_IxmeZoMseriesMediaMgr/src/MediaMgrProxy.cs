@@ -1674,8 +1674,11 @@ namespace IxmeZo.Mseries.MediaMgr
         {
             lock (_proxyChildLock)
             {
-                foreach (IDisposable o in _proxyChildList)
+                // Each child is taken out before it is disposed, as disposing removes it from this list.
+                while (_proxyChildList.Count > 0)
                 {
+                    IDisposable o = _proxyChildList[0];
+                    _proxyChildList.RemoveAt(0);
                     try
                     {
                         o.Dispose();
@@ -1684,7 +1687,6 @@ namespace IxmeZo.Mseries.MediaMgr
                     {
                     }
                 }
-                _proxyChildList.Clear();
             }
         }
 

@@ -155,8 +155,8 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                                 // the MAC-named subkeys of the gibr key. A match means the
                                 // driver's persistent values win over the port's own.
                                 portNum = keyName; // PortXX
-                                // The mask is reset for each port, but ipAddr is not. A port with
-                                // no IpAddress value inherits the previous port's address.
+                                // The address and the mask are reset for each port.
+                                ipAddr = "";
                                 subnetMask = "";
                                 foreach (string hbaKeyValue in hbaPortKey.GetValueNames())
                                 {

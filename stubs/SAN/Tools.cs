@@ -1,6 +1,7 @@
 // Stand-ins for the storage and HBA tools that the SAN service runs, kept plain: run as
 // GetHBAInfo       the HBA tool: writes the iSCSI HBA ports listed in the settings file (lines
-//                  "hba<TAB>PortNN<TAB>IpAddress<TAB>SubnetMask") under HKLM\Software\IxmeZo\SANConfig\iSCSIPorts;
+//                  "hba<TAB>PortNN<TAB>IpAddress<TAB>SubnetMask", an empty value not written) under
+//                  HKLM\Software\IxmeZo\SANConfig\iSCSIPorts;
 // cvlabel.exe      the storage file system's disk labeller (-l -G): prints the disk labels listed in the
 //                  settings file (lines "disk<TAB>label");
 // ConfigiScsiDrives  "<fs config> <label file> [-enum|-removeall]": keeps the media drive targets that it
@@ -53,8 +54,14 @@ namespace SANStubs
 				{
 					using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\IxmeZo\SANConfig\iSCSIPorts\" + f[1]))
 					{
-						key.SetValue("IpAddress", f[2]);
-						key.SetValue("SubnetMask", f[3]);
+						if (f[2].Length > 0)
+						{
+							key.SetValue("IpAddress", f[2]);
+						}
+						if (f[3].Length > 0)
+						{
+							key.SetValue("SubnetMask", f[3]);
+						}
 					}
 				}
 			}

@@ -197,6 +197,8 @@ namespace IxmeZo.SANTests
 			Assert.IsTrue(bridge.RemoveISCSIHBAConfiguration("Port01"));
 			Assert.IsTrue(bridge.GetISCSIHBAConfiguration(ref xml));
 			StringAssert.Contains("IPAddress=\"10.1.1.5\" SubnetMask=\"255.255.255.0\"", xml);
+			// a port with no address of its own has none
+			StringAssert.Contains("MACAddress=\"port02\" IPAddress=\"\" SubnetMask=\"255.255.255.0\"", xml);
 		}
 
 		[Test]
