@@ -27,6 +27,8 @@ namespace IxmeZo.Tests
 			Assert.IsTrue(proxy.IsUserAuthenticated());
 			Assert.IsTrue(proxy.IsUserInRole("nogroup"));
 			Assert.IsFalse(proxy.IsUserInRole("root"));
+			// a role given by its Windows name
+			Assert.IsTrue(AppServiceFixture.Connect("TESTDOM\\ixchanok", "chanok-pw").IsUserInRole("TESTDOM\\ixchanops"));
 
 			AppServerMgrProxy wrongPassword = AppServiceFixture.Connect(AppServiceFixture.User, "wrong");
 			Assert.IsFalse(wrongPassword.IsUserAuthenticated());

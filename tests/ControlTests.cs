@@ -111,6 +111,24 @@ namespace IxmeZo.Tests
 		}
 
 		[Test]
+		public void SessionThatSharedAChannelLeavesItOpenWhenItEnds()
+		{
+			bool isNew;
+			IAppServer opener = AppServiceFixture.Connect().CreateAppServer("SharedSuiteA", App, out isNew);
+			ISimplePlayerRecorder player = (ISimplePlayerRecorder)opener.CreateController(App, "C2", out isNew);
+			player.Load("V://shared/b");
+			IAppServer sharer = AppServiceFixture.Connect("TESTDOM\\ixchanok", "chanok-pw").CreateAppServer("SharedSuiteB", App, out isNew);
+			sharer.CreateController(App, "C2", out isNew);
+			Assert.IsFalse(isNew);
+			sharer.CloseConnection();
+			Assert.AreEqual("SharedSuiteA/" + App, Owner(opener, "C2"));
+			Assert.AreEqual("loaded", player.State);
+
+			opener.CloseConnection();
+			Assert.AreEqual("/", Owner(Session(), "C2"));
+		}
+
+		[Test]
 		public void TransportLoadsCuesPlaysRecordsStopsAndEjects()
 		{
 			IAppServer appServer = Session();

@@ -225,6 +225,8 @@ namespace IxmeZo.Tests
 			Assert.AreEqual(new[] { false, false, false, false }, Checks(Standard, StandardPw, Security(Entity(".\\" + Restricted, "1000000000"))));
 			Assert.AreEqual(new[] { true, true, false, false }, Checks(Standard, StandardPw, Security(Entity("S-1-1-0", "0010001001"))));
 			Assert.AreEqual(new[] { true, true, true, true }, Checks(Restricted, RestrictedPw, ""));
+			// a failed sign-in (token 0) is denied where Everyone is allowed
+			Assert.AreEqual(new[] { false, false, false, false }, Checks(Standard, "wrong", Security(everyone)));
 		}
 
 		[Test, Apartment(ApartmentState.STA)]

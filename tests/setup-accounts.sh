@@ -6,10 +6,11 @@ host=$(hostname)
 host=${host%%.*}
 group() { getent group "$1" >/dev/null || groupadd "$1"; }
 user() { id "$1" >/dev/null 2>&1 || useradd -M -s /usr/sbin/nologin "$1"; [ -z "$2" ] || usermod -a -G "$2" "$1"; }
-# channel access security tests (issue 8)
+# channel access security tests (issue 8); a role is the group of that exact name, TESTDOM\ixchanops too
 group ixchanops
-user ixchanok ixchanops
-user ixchandeny ixchanops
+group 'TESTDOM\ixchanops'
+user ixchanok 'ixchanops,TESTDOM\ixchanops'
+user ixchandeny 'ixchanops,TESTDOM\ixchanops'
 # SAN configuration service tests: sanadmin in BUILTIN\Administrators and sank2admin in
 # <host>\K2Administrators, the two roles that 024 Gateway.CheckLogin accepts, and sanuser in neither
 group 'BUILTIN\Administrators'

@@ -511,7 +511,8 @@ namespace IxmeZo.Mseries.AppServer
                 }
 
                 ISimpleController controlObj = iappServer.CreateController(app, channelId, out isNewConnection);
-				controlProxy = new ControlProxy(systemTimeout, controlObj, this);
+				// a controller that this session did not create is shared: its proxy leaves it open
+				controlProxy = new ControlProxy(systemTimeout, controlObj, this) { IsCreateController = isNewConnection };
 
                 if (_userCredentials != null)
                 {   // we're on the client, so don't want to free when being called from the client
@@ -658,7 +659,8 @@ namespace IxmeZo.Mseries.AppServer
 			try 
 			{
 				ISimpleController controlObj = iappServer.CreateListener(app, protocol, controlPort, channelId, out isNewConnection);
-				controlProxy = new ControlProxy(systemTimeout, controlObj, this);
+				// a controller that this session did not create is shared: its proxy leaves it open
+				controlProxy = new ControlProxy(systemTimeout, controlObj, this) { IsCreateController = isNewConnection };
 				AddProxyChild(controlProxy);
 			}
 			catch  (System.Net.Sockets.SocketException ex) 

@@ -50,6 +50,15 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		private bool ftpRenameClipsAllowed=true;
 		private bool ftpDeleteClipsAllowed=true;
 
+		// A zero token (a failed sign-in) is refused with ArgumentException, as Windows' WindowsIdentity
+		// does; Mono's would give the process's own identity.
+		private static WindowsIdentity Identity (IntPtr userToken)
+		{
+			if (userToken == IntPtr.Zero)
+				throw new ArgumentException("Invalid token for impersonation - it cannot be zero.", "userToken");
+			return new WindowsIdentity(userToken);
+		}
+
 		public MediaAccessSrv ()
 		{
 			guid = Guid.NewGuid ().ToString ("N");
@@ -77,7 +86,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 
 			try
 			{
-				user = new WindowsIdentity(userToken);
+				user = Identity(userToken);
 				user.Impersonate ();
 
 				user = WindowsIdentity.GetCurrent ();
@@ -146,7 +155,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 
 			try
 			{
-				user = new WindowsIdentity(userToken);
+				user = Identity(userToken);
 				user.Impersonate();
 
 				user = WindowsIdentity.GetCurrent();
@@ -214,7 +223,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 
 			try
 			{
-				user = new WindowsIdentity(userToken);
+				user = Identity(userToken);
 				user.Impersonate();
 
 				user = WindowsIdentity.GetCurrent();
@@ -282,7 +291,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 
 			try
 			{
-				user = new WindowsIdentity(userToken);
+				user = Identity(userToken);
 				user.Impersonate();
 
 				user = WindowsIdentity.GetCurrent();
