@@ -46,21 +46,14 @@ namespace Interop.ChanStatusSrv
 			}
 		}
 
-		string Value(string name)
-		{
-			lock (Engine.Sync)
-				return Chan.Status.TryGetValue(name, out object value) ? (string)value : "";
-		}
+		string Value(string name) => Engine.Locked(() => Chan.Status.TryGetValue(name, out object value) ? (string)value : "");
 
 		// Every change counts one update of the channel.
-		void Change(Action<Engine.Channel> change)
+		void Change(Action<Engine.Channel> change) => Engine.Locked(() =>
 		{
-			lock (Engine.Sync)
-			{
-				change(Chan);
-				Chan.Updates++;
-			}
-		}
+			change(Chan);
+			Chan.Updates++;
+		});
 
 		public string ChannelName
 		{

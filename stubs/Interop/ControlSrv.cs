@@ -238,7 +238,7 @@ namespace Interop.ControlSrv
 			h.Editor = null;
 		});
 
-		private object Query(string head, string query) => Get(head, h => chan.Query(head, query));
+		private object Query(string head, string query) => Engine.Locked(() => Chan.Query(head, query));
 
 		private object Editor(string head) => Get(head, h =>
 		{

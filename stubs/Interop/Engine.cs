@@ -89,6 +89,22 @@ namespace Interop
 			}
 		}
 
+		public static T Locked<T>(Func<T> f)
+		{
+			lock (Sync)
+			{
+				return f();
+			}
+		}
+
+		public static void Locked(Action a)
+		{
+			lock (Sync)
+			{
+				a();
+			}
+		}
+
 		public static string NewId() => Guid.NewGuid().ToString("B").ToUpperInvariant();
 
 		public static string Text(object value) => Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -50,22 +50,6 @@ namespace Interop.EventServerLib
 			list = new XElement("Events", new XAttribute("channel", channel ?? ""));
 		}
 
-		private T Locked<T>(Func<T> f)
-		{
-			lock (Engine.Sync)
-			{
-				return f();
-			}
-		}
-
-		private void Locked(Action a)
-		{
-			lock (Engine.Sync)
-			{
-				a();
-			}
-		}
-
 		private XElement Find(string eventId) => list.Elements().FirstOrDefault(e => (string)e.Attribute("id") == eventId) ?? throw new COMException("event not found", EventNotFound);
 
 		private static void Attr(XElement e, string name, object value) => e.SetAttributeValue(Engine.Name(name), value == null ? null : Engine.Text(value));
@@ -90,7 +74,7 @@ namespace Interop.EventServerLib
 			return (string)e.Attribute("id");
 		}
 
-		private string Insert(string type, string afterEventId, params object[] pairs) => Locked(() =>
+		private string Insert(string type, string afterEventId, params object[] pairs) => Engine.Locked(() =>
 		{
 			XElement e = new XElement("Event", new XAttribute("id", Engine.NewId()), new XAttribute("type", type));
 			for (int i = 0; i < pairs.Length; i += 2)
@@ -100,16 +84,16 @@ namespace Interop.EventServerLib
 			return Put(e, afterEventId);
 		});
 
-		public string GetListXml() => Locked(() => list.ToString(SaveOptions.DisableFormatting));
+		public string GetListXml() => Engine.Locked(() => list.ToString(SaveOptions.DisableFormatting));
 
-		public string CreateEventFromXml(string xml, string afterEventId) => Locked(() =>
+		public string CreateEventFromXml(string xml, string afterEventId) => Engine.Locked(() =>
 		{
 			XElement e = XElement.Parse(xml);
 			e.SetAttributeValue("id", Engine.NewId());
 			return Put(e, afterEventId);
 		});
 
-		public string GetEventXml(string eventId) => Locked(() => Find(eventId).ToString(SaveOptions.DisableFormatting));
+		public string GetEventXml(string eventId) => Engine.Locked(() => Find(eventId).ToString(SaveOptions.DisableFormatting));
 
 		public string GetXmlChanges(int maxCount, ref int count)
 		{
@@ -117,7 +101,7 @@ namespace Interop.EventServerLib
 			return "";
 		}
 
-		public void ClearAllEvents() => Locked(() =>
+		public void ClearAllEvents() => Engine.Locked(() =>
 		{
 			list.RemoveNodes();
 			props.Clear();
@@ -132,7 +116,7 @@ namespace Interop.EventServerLib
 			return Insert("play", afterEventId, "uri", uri, "layer", layer, "trigger", eventTrigger, "startDate", startDate, "startTimecode", startTimecode, "markIn", markIn, "absoluteMarkIn", absoluteMarkIn, "duration", tcDuration);
 		}
 
-		public void SetAlternateEvent(string eventId, string altUri, object altMarkIn, bool isMarkInAbsolute) => Locked(() =>
+		public void SetAlternateEvent(string eventId, string altUri, object altMarkIn, bool isMarkInAbsolute) => Engine.Locked(() =>
 		{
 			Set(eventId, "altUri", altUri);
 			Set(eventId, "altMarkIn", altMarkIn);
@@ -154,9 +138,9 @@ namespace Interop.EventServerLib
 			return Insert("delete", afterEventId, "uri", uri, "trigger", eventTrigger, "startDate", date, "startTimecode", timecode);
 		}
 
-		public void RemoveEvent(string eventId) => Locked(() => Find(eventId).Remove());
+		public void RemoveEvent(string eventId) => Engine.Locked(() => Find(eventId).Remove());
 
-		public void MoveEvent(string eventId, int destLayer, string afterEventId) => Locked(() =>
+		public void MoveEvent(string eventId, int destLayer, string afterEventId) => Engine.Locked(() =>
 		{
 			XElement e = Find(eventId);
 			Set(eventId, "layer", destLayer);
@@ -164,15 +148,15 @@ namespace Interop.EventServerLib
 			Put(e, afterEventId);
 		});
 
-		public object GetEventProperty(string eventId, string propertyQuery) => Locked(() =>
+		public object GetEventProperty(string eventId, string propertyQuery) => Engine.Locked(() =>
 		{
 			XElement e = Find(eventId);
 			return props.TryGetValue(eventId + "\n" + propertyQuery, out object v) ? v : (string)e.Attribute(Engine.Name(propertyQuery));
 		});
 
-		public void SetEventProperty(string eventId, string propertySpec, object property) => Locked(() => Set(eventId, propertySpec, property));
+		public void SetEventProperty(string eventId, string propertySpec, object property) => Engine.Locked(() => Set(eventId, propertySpec, property));
 
-		public void UpdateEventFromXml(string eventId, string xml, string afterEventId) => Locked(() =>
+		public void UpdateEventFromXml(string eventId, string xml, string afterEventId) => Engine.Locked(() =>
 		{
 			XElement old = Find(eventId), e = XElement.Parse(xml);
 			e.SetAttributeValue("id", eventId);
@@ -191,25 +175,25 @@ namespace Interop.EventServerLib
 			}
 		});
 
-		public void Take(string eventId, object date, object timecode) => Locked(() =>
+		public void Take(string eventId, object date, object timecode) => Engine.Locked(() =>
 		{
 			Set(eventId, "startDate", date);
 			Set(eventId, "startTimecode", timecode);
 			Set(eventId, "state", "taken");
 		});
 
-		public void Stop(string eventId) => Locked(() => Set(eventId, "state", "stopped"));
+		public void Stop(string eventId) => Engine.Locked(() => Set(eventId, "state", "stopped"));
 
-		public void SetEventStartTimecode(string eventId, bool absolute, object date, object timecode) => Locked(() =>
+		public void SetEventStartTimecode(string eventId, bool absolute, object date, object timecode) => Engine.Locked(() =>
 		{
 			Set(eventId, "absoluteStart", absolute);
 			Set(eventId, "startDate", date);
 			Set(eventId, "startTimecode", timecode);
 		});
 
-		public void Cue(string eventId) => Locked(() => Set(eventId, "state", "cued"));
+		public void Cue(string eventId) => Engine.Locked(() => Set(eventId, "state", "cued"));
 
-		public void Switch(bool bEtoE) => Locked(() => Attr(list, "etoe", bEtoE));
+		public void Switch(bool bEtoE) => Engine.Locked(() => Attr(list, "etoe", bEtoE));
 
 		public string InsertSwitchEvent(object startDate, object startTimecode, bool bEtoE)
 		{

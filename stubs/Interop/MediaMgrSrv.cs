@@ -124,22 +124,6 @@ namespace Interop.MediaMgrSrv
 		private string volume, bin;
 		private string suite, user, app, appServerUuid, credUser, credDomain;
 
-		private T Locked<T>(Func<T> f)
-		{
-			lock (Engine.Sync)
-			{
-				return f();
-			}
-		}
-
-		private void Locked(Action a)
-		{
-			lock (Engine.Sync)
-			{
-				a();
-			}
-		}
-
 		private static bool Is(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
 		private int Results(IEnumerable<XElement> items, out int count)
@@ -165,12 +149,12 @@ namespace Interop.MediaMgrSrv
 		private IEnumerable<XElement> AssetsUnder(string uri, string where) => Engine.Assets.Values.Where(a => Engine.Under(a.Uri, uri) && (string.IsNullOrEmpty(where) || a.Uri.IndexOf(where, StringComparison.OrdinalIgnoreCase) >= 0)).OrderBy(a => a.Uri).Select(a => a.ToXml());
 
 		// A uri query lists the asset or the bin tree it names; other queries (SQL) are not evaluated.
-		private int Query(string query, out int count) => Results(Locked(() => query != null && query.Contains("://") ? AssetsUnder(query, null).ToList() : new List<XElement>()), out count);
+		private int Query(string query, out int count) => Results(Engine.Locked(() => query != null && query.Contains("://") ? AssetsUnder(query, null).ToList() : new List<XElement>()), out count);
 
 		private IEnumerable<XElement> MetadataOf(string uri, string tag) => Engine.NeedAsset(uri).Metadata.Where(m => string.IsNullOrEmpty(tag) || Is(m.Tag, tag))
 			.Select(m => new XElement("Metadata", new XAttribute("id", m.Id), new XAttribute("tag", m.Tag), new XAttribute("uri", Engine.NeedAsset(uri).Uri), Engine.Text(m.Data) ?? ""));
 
-		private bool BinKnown(string volume, string bin) => Locked(() => Engine.Bins.ContainsKey(Engine.BinUri(volume, bin)));
+		private bool BinKnown(string volume, string bin) => Engine.Locked(() => Engine.Bins.ContainsKey(Engine.BinUri(volume, bin)));
 
 		private static void CheckName(string name, bool bin)
 		{
@@ -215,7 +199,7 @@ namespace Interop.MediaMgrSrv
 		}
 
 		// IMediaMgr
-		public object GetProperty(string uri, string propertyQuery) => Locked(() =>
+		public object GetProperty(string uri, string propertyQuery) => Engine.Locked(() =>
 		{
 			object v;
 			if (string.IsNullOrEmpty(uri))
@@ -233,7 +217,7 @@ namespace Interop.MediaMgrSrv
 			return (string)e?.Attribute(Engine.Name(propertyQuery));
 		});
 
-		public int EnumerateBins(string volume, ref int count) => Results(Locked(() => Engine.Bins.Values.Where(b => Is(b.Volume, volume)).OrderBy(b => b.Path).Select(b => b.ToXml()).ToList()), out count);
+		public int EnumerateBins(string volume, ref int count) => Results(Engine.Locked(() => Engine.Bins.Values.Where(b => Is(b.Volume, volume)).OrderBy(b => b.Path).Select(b => b.ToXml()).ToList()), out count);
 
 		public void SetTrimLimits(int trimExtraIn, int trimExtraOut)
 		{
@@ -241,15 +225,15 @@ namespace Interop.MediaMgrSrv
 			SetProperty("trimExtraOut", trimExtraOut);
 		}
 
-		public int SelectMetadata(string uri, ref int count) => Results(Locked(() => MetadataOf(uri, null).ToList()), out count);
+		public int SelectMetadata(string uri, ref int count) => Results(Engine.Locked(() => MetadataOf(uri, null).ToList()), out count);
 
-		public void DeleteBin(string volume, string bin) => Locked(() => Engine.DeleteBin(Engine.BinUri(volume, bin)));
+		public void DeleteBin(string volume, string bin) => Engine.Locked(() => Engine.DeleteBin(Engine.BinUri(volume, bin)));
 
-		public void CreateAssetFromXml(string uri, object xmlData) => Locked(() => Engine.PutAsset(uri).Xml = Engine.Text(xmlData));
+		public void CreateAssetFromXml(string uri, object xmlData) => Engine.Locked(() => Engine.PutAsset(uri).Xml = Engine.Text(xmlData));
 
 		public int SelectAssets(string query, ref int count) => Query(query, out count);
 
-		public void RenameBin(string oldUri, string newBin) => Locked(() => Engine.MoveBin(oldUri, Engine.Sibling(oldUri, newBin)));
+		public void RenameBin(string oldUri, string newBin) => Engine.Locked(() => Engine.MoveBin(oldUri, Engine.Sibling(oldUri, newBin)));
 
 		public void GetCurrentBin(ref string volume, ref string bin)
 		{
@@ -262,9 +246,9 @@ namespace Interop.MediaMgrSrv
 
 		public object CreateEditor(string uri) => new EditMgr.SimpleEditorClass(uri, 1, null);
 
-		public void CloseResults(int resultCookie) => Locked(() => results.Remove(resultCookie));
+		public void CloseResults(int resultCookie) => Engine.Locked(() => results.Remove(resultCookie));
 
-		public void CreateBin(string volume, string bin) => Locked(() => Engine.AddBin(volume, bin));
+		public void CreateBin(string volume, string bin) => Engine.Locked(() => Engine.AddBin(volume, bin));
 
 		public void GetXmlChanges(int maxCount, ref int count, ref object xmlData)
 		{
@@ -275,7 +259,7 @@ namespace Interop.MediaMgrSrv
 		public int EnumerateAssets(string volume, string bin, ref int count)
 		{
 			string binUri = Engine.BinUri(volume, bin);
-			return Results(Locked(() => Engine.Assets.Values.Where(a => Is(Engine.BinUri(a.Volume, a.Bin), binUri)).OrderBy(a => a.Name).Select(a => a.ToXml()).ToList()), out count);
+			return Results(Engine.Locked(() => Engine.Assets.Values.Where(a => Is(Engine.BinUri(a.Volume, a.Bin), binUri)).OrderBy(a => a.Name).Select(a => a.ToXml()).ToList()), out count);
 		}
 
 		public void GetXmlResults(int resultCookie, int startIndex, int maxCount, ref int count, ref object xmlData)
@@ -294,7 +278,7 @@ namespace Interop.MediaMgrSrv
 		{
 		}
 
-		public bool BinExists(string uri) => Locked(() =>
+		public bool BinExists(string uri) => Engine.Locked(() =>
 		{
 			string volume, path;
 			Engine.Split(uri, out volume, out path);
@@ -307,42 +291,42 @@ namespace Interop.MediaMgrSrv
 
 		public void GetAllMetadataTags(out int count, ref object xmlData)
 		{
-			List<string> tags = Locked(() => Engine.Assets.Values.SelectMany(a => a.Metadata).Select(m => m.Tag).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(t => t).ToList());
+			List<string> tags = Engine.Locked(() => Engine.Assets.Values.SelectMany(a => a.Metadata).Select(m => m.Tag).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(t => t).ToList());
 			count = tags.Count;
 			xmlData = new XElement("MetadataTags", tags.Select(t => new XElement("Tag", new XAttribute("name", t)))).ToString(SaveOptions.DisableFormatting);
 		}
 
-		public void DeleteAsset(string uri) => Locked(() => Engine.DeleteAsset(uri));
+		public void DeleteAsset(string uri) => Engine.Locked(() => Engine.DeleteAsset(uri));
 
-		public void CopyAsset(string currentUri, string newUri) => Locked(() => Engine.CopyAsset(currentUri, newUri, false));
+		public void CopyAsset(string currentUri, string newUri) => Engine.Locked(() => Engine.CopyAsset(currentUri, newUri, false));
 
 		// A block with the same tag is replaced.
-		public void AddMetadata(string uri, string tagName, object data) => Locked(() =>
+		public void AddMetadata(string uri, string tagName, object data) => Engine.Locked(() =>
 		{
 			Engine.Asset a = Engine.NeedAsset(uri);
 			a.Metadata.RemoveAll(m => Is(m.Tag, tagName));
 			a.Metadata.Add(new Engine.Metadata { Tag = tagName, Data = data });
 		});
 
-		public void RemoveMetadata(string uri, string extensionUuid) => Locked(() => Engine.NeedAsset(uri).Metadata.RemoveAll(m => Is(m.Id, extensionUuid)));
+		public void RemoveMetadata(string uri, string extensionUuid) => Engine.Locked(() => Engine.NeedAsset(uri).Metadata.RemoveAll(m => Is(m.Id, extensionUuid)));
 
-		public void MoveAsset(string oldUri, string newUri) => Locked(() => Engine.CopyAsset(oldUri, newUri, true));
+		public void MoveAsset(string oldUri, string newUri) => Engine.Locked(() => Engine.CopyAsset(oldUri, newUri, true));
 
 		public void GetNumAssets(string volume, string bin, out int count)
 		{
 			string binUri = Engine.BinUri(volume, bin);
-			count = Locked(() => Engine.Assets.Values.Count(a => Is(Engine.BinUri(a.Volume, a.Bin), binUri)));
+			count = Engine.Locked(() => Engine.Assets.Values.Count(a => Is(Engine.BinUri(a.Volume, a.Bin), binUri)));
 		}
 
-		public bool AssetExists(string uri) => Locked(() => Engine.FindAsset(uri) != null);
+		public bool AssetExists(string uri) => Engine.Locked(() => Engine.FindAsset(uri) != null);
 
-		public int SelectExtension(string uri, string query, ref int count) => Results(Locked(() => Engine.FindAsset(uri) == null ? new List<XElement>() : MetadataOf(uri, query).ToList()), out count);
+		public int SelectExtension(string uri, string query, ref int count) => Results(Engine.Locked(() => Engine.FindAsset(uri) == null ? new List<XElement>() : MetadataOf(uri, query).ToList()), out count);
 
-		public void RenameAsset(string oldUri, string newName) => Locked(() => Engine.CopyAsset(oldUri, Engine.Sibling(oldUri, newName), true));
+		public void RenameAsset(string oldUri, string newName) => Engine.Locked(() => Engine.CopyAsset(oldUri, Engine.Sibling(oldUri, newName), true));
 
-		public int EnumerateVolumes(ref int count) => Results(Locked(() => Engine.Volumes.Select(v => new XElement("Volume", new XAttribute("uri", v + "://"), new XAttribute("name", v))).ToList()), out count);
+		public int EnumerateVolumes(ref int count) => Results(Engine.Locked(() => Engine.Volumes.Select(v => new XElement("Volume", new XAttribute("uri", v + "://"), new XAttribute("name", v))).ToList()), out count);
 
-		public void SetCurrentBin(string volume, string bin) => Locked(() =>
+		public void SetCurrentBin(string volume, string bin) => Engine.Locked(() =>
 		{
 			this.volume = volume;
 			this.bin = bin;
@@ -364,7 +348,7 @@ namespace Interop.MediaMgrSrv
 		public void RenameAssetEx(string oldUri, string newName, int userToken) => RenameAsset(oldUri, newName);
 		public void DeleteAssetEx(string uri, int userToken) => DeleteAsset(uri);
 		public int SelectAssetsEx(string query, ref int count, int userToken) => Query(query, out count);
-		public void SetProperty(string propertySpec, object value) => Locked(() => serverProps[propertySpec] = value);
+		public void SetProperty(string propertySpec, object value) => Engine.Locked(() => serverProps[propertySpec] = value);
 		public bool IsExploreBinSupported(string volume, string bin) => BinKnown(volume, bin);
 		public bool IsRenameClipSupported(string volume, string bin) => BinKnown(volume, bin);
 		public bool IsDeleteClipSupported(string volume, string bin) => BinKnown(volume, bin);
@@ -383,26 +367,26 @@ namespace Interop.MediaMgrSrv
 		public int InvokeMoveAssets(object uriList, string newBinUri) => Async(Uris(uriList), u => Engine.CopyAsset(u, Engine.Child(newBinUri, Engine.Leaf(u)), true));
 		public int InvokeMoveBin(string oldUri, string newUri) => Async(new[] { oldUri }, u => Engine.MoveBin(u, newUri));
 		public int InvokeRenameBin(string oldUri, string newBin) => Async(new[] { oldUri }, u => Engine.MoveBin(u, Engine.Sibling(u, newBin)));
-		public void MoveBin(string oldUri, string newUri) => Locked(() => Engine.MoveBin(oldUri, newUri));
-		public int SelectAllAssets(string uri, string whereClause, out int count) => Results(Locked(() => AssetsUnder(uri, whereClause).ToList()), out count);
+		public void MoveBin(string oldUri, string newUri) => Engine.Locked(() => Engine.MoveBin(oldUri, newUri));
+		public int SelectAllAssets(string uri, string whereClause, out int count) => Results(Engine.Locked(() => AssetsUnder(uri, whereClause).ToList()), out count);
 
 		public int SelectAllBins(string uri, string whereClause, out int count)
 		{
-			return Results(Locked(() => Engine.Bins.Values.Where(b => (uri != null && uri.Contains("://") ? Engine.Under(b.Uri, uri) : Is(b.Volume, uri))
+			return Results(Engine.Locked(() => Engine.Bins.Values.Where(b => (uri != null && uri.Contains("://") ? Engine.Under(b.Uri, uri) : Is(b.Volume, uri))
 				&& (string.IsNullOrEmpty(whereClause) || b.Uri.IndexOf(whereClause, StringComparison.OrdinalIgnoreCase) >= 0)).OrderBy(b => b.Uri).Select(b => b.ToXml()).ToList()), out count);
 		}
 
-		public string UriToPath(string uri) => Locked(() => Engine.FindAsset(uri) != null || Engine.Bins.ContainsKey(Engine.Norm(uri)) ? Engine.Norm(uri) : "");
+		public string UriToPath(string uri) => Engine.Locked(() => Engine.FindAsset(uri) != null || Engine.Bins.ContainsKey(Engine.Norm(uri)) ? Engine.Norm(uri) : "");
 
 		public void CloseAsyncOp(int asyncCookie, out object errList, out object errUriList)
 		{
 			List<KeyValuePair<string, int>> errors = AsyncErrors(asyncCookie) ?? new List<KeyValuePair<string, int>>();
 			errList = errors.Select(e => e.Value).ToArray();
 			errUriList = errors.Select(e => e.Key).ToArray();
-			Locked(() => asyncOps.Remove(asyncCookie));
+			Engine.Locked(() => asyncOps.Remove(asyncCookie));
 		}
 
-		public string GetAssetUri(string volume, string assetId) => Locked(() => Engine.Assets.Values.FirstOrDefault(a => Is(a.Volume, volume) && Is(a.Id, assetId))?.Uri ?? "");
+		public string GetAssetUri(string volume, string assetId) => Engine.Locked(() => Engine.Assets.Values.FirstOrDefault(a => Is(a.Volume, volume) && Is(a.Id, assetId))?.Uri ?? "");
 
 		public bool GetAsyncStatus(int asyncCookie, out int percentComplete, out string curUri, out int errCount)
 		{
@@ -413,17 +397,17 @@ namespace Interop.MediaMgrSrv
 			return errors != null;
 		}
 
-		public string GetBinUri(string volume, string binId) => Locked(() => Engine.Bins.Values.FirstOrDefault(b => Is(b.Volume, volume) && Is(b.Id, binId))?.Uri ?? "");
+		public string GetBinUri(string volume, string binId) => Engine.Locked(() => Engine.Bins.Values.FirstOrDefault(b => Is(b.Volume, volume) && Is(b.Id, binId))?.Uri ?? "");
 
 		// IMediaMgr4, IMediaMgr5, IMediaMgr6
 		public int InvokeConsolidateMediaEx(object uriList) => Async(Uris(uriList), u => Engine.NeedAsset(u));
 		public object CreateEditorWithId(string uri, string id) => new EditMgr.SimpleEditorClass(uri, 1, id);
-		public string GetAccessRules(string uri) => Locked(() => Engine.Permissions.TryGetValue(Engine.Norm(uri), out string xml) ? xml : "");
+		public string GetAccessRules(string uri) => Engine.Locked(() => Engine.Permissions.TryGetValue(Engine.Norm(uri), out string xml) ? xml : "");
 		public string GetAssetState(string uri, uint flags) => "";
 		public object GetEditor(string uri, int openMode) => new EditMgr.SimpleEditorClass(uri, openMode, null);
 		public int Select(string query, ref int count) => Query(query, out count);
-		public void SetAccessRules(string uri, string xmlPermissions) => Locked(() => Engine.Permissions[Engine.Norm(uri)] = xmlPermissions);
-		public void SqlExec(string sql) => Locked(() => this.sql.Add(sql));
+		public void SetAccessRules(string uri, string xmlPermissions) => Engine.Locked(() => Engine.Permissions[Engine.Norm(uri)] = xmlPermissions);
+		public void SqlExec(string sql) => Engine.Locked(() => this.sql.Add(sql));
 
 		public object CreateEditorWithProperty(string uri, string propertySpec, object property)
 		{
