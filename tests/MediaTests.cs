@@ -224,6 +224,8 @@ namespace IxmeZo.Tests
 			Assert.AreEqual(new[] { false, false, false, false }, Checks(Restricted, RestrictedPw, Security(restricted, everyone)));
 			Assert.AreEqual(new[] { false, false, false, false }, Checks(Standard, StandardPw, Security(Entity(".\\" + Restricted, "1000000000"))));
 			Assert.AreEqual(new[] { true, true, false, false }, Checks(Standard, StandardPw, Security(Entity("S-1-1-0", "0010001001"))));
+			// off a media server the FTP account movie has what the ACL gives, and may not change permissions
+			Assert.AreEqual(new[] { true, true, false, false }, Checks("movie", "movie-pw", Security(Entity("S-1-1-0", "0010001001"))));
 			Assert.AreEqual(new[] { true, true, true, true }, Checks(Restricted, RestrictedPw, ""));
 			// a failed sign-in (token 0) is denied where Everyone is allowed
 			Assert.AreEqual(new[] { false, false, false, false }, Checks(Standard, "wrong", Security(everyone)));

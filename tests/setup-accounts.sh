@@ -18,7 +18,8 @@ group "$host\\K2Administrators"
 user sanadmin 'BUILTIN\Administrators'
 user sank2admin "$host\\K2Administrators"
 user sanuser
-# media access tests (issue 5): BUILTIN\Administrators (no members) and MediaAccessTest's StandardUser, RestrictedUser
+# media access tests (issue 5): BUILTIN\Administrators (no members), MediaAccessTest's StandardUser, RestrictedUser, and the FTP account movie
 group ixadmins
 user ixstandard
 user ixrestricted
+user movie

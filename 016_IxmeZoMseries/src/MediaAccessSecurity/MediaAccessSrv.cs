@@ -70,7 +70,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
+			if (this.platformID == PlatformID.Win32NT && this.version.Major < 5)
 				return true;
 
 			bool allowed = false;
@@ -139,7 +139,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
+			if (this.platformID == PlatformID.Win32NT && this.version.Major < 5)
 				return true;
 
 			bool allowed = false;
@@ -207,7 +207,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
+			if (this.platformID == PlatformID.Win32NT && this.version.Major < 5)
 				return true;
 
 			bool allowed = false;
@@ -275,7 +275,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 		{
 			this.platformID = Environment.OSVersion.Platform;
 			this.version = Environment.OSVersion.Version;
-			if (this.platformID == PlatformID.Win32NT && (this.version.Major < 5 || this.version.Minor <= 0))
+			if (this.platformID == PlatformID.Win32NT && this.version.Major < 5)
 				return true;
 
 			bool allowed = false;
@@ -299,8 +299,13 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				String[] acct = user.Name.Split(new Char [] {'\\'});
 				if (acct[acct.Length - 1] == "movie" || acct[acct.Length - 1] == "mxfmovie")
 				{
-					RevertToSelf();
-					return true;
+					// on a server the FTP accounts have the rights of their permissions file, which gives none
+					// to change permissions; elsewhere the ACL decides, as for everyone
+					if (this.isServer)
+					{
+						RevertToSelf();
+						return false;
+					}
 				}
 
 				IntPtr ptrSid = MediaSecurity.GetBinarySid (Administrators);
@@ -536,6 +541,8 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				foreach (String compName in userData.GetSubKeyNames())
 				{
 					RegistryKey prods = userData.OpenSubKey(compName + "\\Products");
+					if (prods == null)
+						continue;
 					foreach (String prodName in prods.GetSubKeyNames())
 					{
 						RegistryKey installProperties = prods.OpenSubKey(prodName + "\\InstallProperties");
