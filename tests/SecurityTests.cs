@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Runtime.Serialization.Formatters.Binary;
 using NUnit.Framework;
 using IxmeZo.Mseries.AppServer;
@@ -29,6 +31,26 @@ namespace IxmeZo.Tests
 				Assert.AreEqual("secret", copy.ClearPassword);
 				Assert.AreEqual(plain.User, copy.User);
 			}
+			// clear text given as encrypted is refused, not read as "no user, no security"
+			Assert.Catch(() => new UserCredentials2("operator", "secret", "STUDIO", true));
+		}
+
+		[Test]
+		public void CredentialsDecryptOnTwoThreadsAtOnce()
+		{
+			int wrong = 0;
+			Thread[] threads = new[] { new UserCredentials2("alpha", "alpha-pw", "A", false), new UserCredentials2("beta-user", "beta-pw", "B", false) }
+				.Select(c => new Thread(() =>
+				{
+					for (int i = 0; i < 5000; i++)
+					{
+						try { if (new UserCredentials2(c.User, c.Password, c.Domain, true).ClearPassword != c.ClearPassword) Interlocked.Increment(ref wrong); }
+						catch { Interlocked.Increment(ref wrong); }
+					}
+				})).ToArray();
+			foreach (Thread t in threads) t.Start();
+			foreach (Thread t in threads) t.Join();
+			Assert.AreEqual(0, wrong);
 		}
 
 		[Test]
@@ -39,6 +61,7 @@ namespace IxmeZo.Tests
 			Assert.Throws<ArgumentException>(() => proxy.SetUserCredentials("a\\b\\c", "pw", "", false));
 			Assert.Throws<ArgumentException>(() => proxy.SetUserCredentials("STUDIO\\", "pw", "", false));
 			Assert.Throws<ArgumentException>(() => proxy.SetUserCredentials("operator", "", "", false));
+			Assert.Catch(() => proxy.SetUserCredentials("operator", "pw", "", true));
 
 			proxy.SetUserCredentials("STUDIO\\operator", "pw", "", false);
 			string user, password, domain;

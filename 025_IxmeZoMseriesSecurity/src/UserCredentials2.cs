@@ -61,7 +61,7 @@ namespace IxmeZo.Mseries.Security
 		[NonSerialized] private IntPtr _idToken = IntPtr.Zero;
 		[NonSerialized] private RijndaelManaged _symmetricKey;
 		[NonSerialized] private ICryptoTransform _encryptor;
-		private static ICryptoTransform _decryptor;
+		[NonSerialized] private ICryptoTransform _decryptor;
 
 		#endregion private Members
 
@@ -224,6 +224,10 @@ namespace IxmeZo.Mseries.Security
 						// Override Use of security if User is empty.
 						_useSecurity = false;
 					}
+					else
+					{
+						_useSecurity = _passwordStr != "";
+					}
 				}
 			}
 		}
@@ -289,6 +293,10 @@ namespace IxmeZo.Mseries.Security
 					{
 						// Override Use of security if Password is empty.
 						_useSecurity = false;
+					}
+					else
+					{
+						_useSecurity = _userStr != "";
 					}
 				}
 			}
@@ -452,6 +460,12 @@ namespace IxmeZo.Mseries.Security
 			}
 			catch
 			{
+				// Only an empty value (what Encrypt makes of null) reads as empty; credentials that
+				// do not decrypt are refused rather than read as "no security".
+				if (!String.IsNullOrEmpty(cipherText))
+				{
+					throw;
+				}
 				plainText = "";
 			}
 

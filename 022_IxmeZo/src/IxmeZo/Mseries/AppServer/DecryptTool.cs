@@ -34,6 +34,11 @@ namespace IxmeZo.Mseries.AppServer
             }
             catch
             {
+                // as in UserCredentials2: only an empty value reads as empty; what does not decrypt is refused
+                if (!string.IsNullOrEmpty(cipherText))
+                {
+                    throw;
+                }
                 plainText = "";
             }
             return plainText ;
