@@ -63,7 +63,8 @@ namespace IxmeZo.Mseries.AccountValidation
             }
         }
         /// <summary>
-        /// Runs on the worker thread, so an exception thrown here is not caught by CheckAccount.
+        /// Runs on the worker thread, where an exception would end the process: a SID that does
+        /// not convert leaves the account invalid.
         /// </summary>
         private void CheckAccountHelper()
         {
@@ -80,10 +81,9 @@ namespace IxmeZo.Mseries.AccountValidation
                 if (ConvertStringSidToSid(user, ref pSid) == false)
                 {
                     var error = Marshal.GetLastWin32Error();
-                    // On failure pSid is still zero, so this frees nothing; the exception carries
-                    // only the Win32 message text.
+                    // On failure pSid is still zero, so this frees nothing.
                     Marshal.FreeHGlobal(pSid);
-                    throw new Exception(new System.ComponentModel.Win32Exception(error).Message);
+                    return;
                 }
 
                 // first call of the function only returns the necessary buffer size
@@ -104,6 +104,7 @@ namespace IxmeZo.Mseries.AccountValidation
                     // it on this path.
                     IsValidAccount = true;
                 }
+                Marshal.FreeHGlobal(pSid);
             }
             else
             {
@@ -119,10 +120,9 @@ namespace IxmeZo.Mseries.AccountValidation
                     {
                         // reserve the buffer
                         domain = new StringBuilder(cbDomain);
-                        // Allocated with AllocHGlobal and never freed in this method, so each
-                        // lookup by name keeps cbSid bytes.
                         pSid = Marshal.AllocHGlobal(cbSid);
                         retVal = LookupAccountName(null, user, pSid, ref cbSid, domain, ref cbDomain, out snu);
+                        Marshal.FreeHGlobal(pSid);
 
                         // and use it do the real call
                         IsValidAccount = retVal;

@@ -103,6 +103,7 @@ namespace IxmeZo.Mseries.AccountValidation
                 {
                     IsValidAccount = true;
                 }
+                Marshal.FreeHGlobal(pSid);
             }
             // otherwise we were passed a username
             else
@@ -120,6 +121,7 @@ namespace IxmeZo.Mseries.AccountValidation
                         // cbSid now holds the byte count the first call reported.
                         pSid = Marshal.AllocHGlobal(cbSid);
                         done = LookupAccountName(null, user, pSid, ref cbSid, name, ref cbDomainName, out use);
+                        Marshal.FreeHGlobal(pSid);
                         IsValidAccount = done;
                         return;
                     }
