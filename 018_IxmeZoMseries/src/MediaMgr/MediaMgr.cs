@@ -147,7 +147,12 @@ namespace IxmeZo.Mseries.MediaMgr
                         {
                             // free the first one
                             string s = System.Linq.Enumerable.First(_remoteServerMap.Keys);
-                            _remoteServerMap[s].Dispose();
+                            try
+                            {
+                                _remoteServerMap[s].Dispose();
+                            }
+                            catch
+                            { }
                             _remoteServerMap.Remove(s);
                             i++;
                         }
@@ -877,7 +882,8 @@ namespace IxmeZo.Mseries.MediaMgr
                 string[] nameContents = user.Split('\\');
                 string searchName = nameContents[nameContents.Length - 1];
 
-                if (string.Compare(nameContents[0], HostName, true) == 0)
+                // an account name (local or of a domain) is no SID
+                if (nameContents.Length == 2)
                 {
                     isAccount = false;
                 }
