@@ -96,7 +96,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 			}
 			catch
 			{
-				check = false;
+				throw;
 			}
 
 			Assert.AreEqual
@@ -173,7 +173,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 			}
 			catch
 			{
-				check = false;
+				throw;
 			}
 
 			Assert.AreEqual
@@ -251,7 +251,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 			}
 			catch
 			{
-				check = false;
+				throw;
 			}
 
 			Assert.AreEqual
@@ -326,7 +326,7 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 			}
 			catch
 			{
-				check = false;
+				throw;
 			}
 
 			Assert.AreEqual
