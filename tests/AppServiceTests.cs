@@ -30,6 +30,13 @@ namespace IxmeZo.Tests
 			// a role given by its Windows name
 			Assert.IsTrue(AppServiceFixture.Connect("TESTDOM\\ixchanok", "chanok-pw").IsUserInRole("TESTDOM\\ixchanops"));
 
+			// a null domain is taken from the user name
+			AppServerMgrProxy nullDomain = new AppServerMgrProxy();
+			nullDomain.SetHost("localhost");
+			nullDomain.SetUserCredentials(AppServiceFixture.User, AppServiceFixture.Password, null, false);
+			nullDomain.Connect();
+			Assert.IsTrue(nullDomain.IsUserAuthenticated());
+
 			AppServerMgrProxy wrongPassword = AppServiceFixture.Connect(AppServiceFixture.User, "wrong");
 			Assert.IsFalse(wrongPassword.IsUserAuthenticated());
 			Assert.IsFalse(wrongPassword.IsUserInRole("nogroup"));
@@ -109,6 +116,15 @@ namespace IxmeZo.Tests
 			appServer.CloseController("C4");
 			proxy.GetChannelOwnerInfo("C4", out machine, out suite, out user, out app);
 			Assert.AreEqual("", suite);
+			appServer.CloseConnection();
+
+			// a client that sets no credentials is its own account, domain first
+			AppServerMgrProxy anonymous = new AppServerMgrProxy();
+			anonymous.SetHost("localhost");
+			anonymous.Connect();
+			appServer = anonymous.CreateAppServer("AnonymousOwnerSuite", "OwnerApp", out isNew);
+			anonymous.GetSuiteOwnerInfo("AnonymousOwnerSuite", out machine, out user);
+			Assert.AreEqual(Environment.UserDomainName + "\\" + Environment.UserName, user);
 			appServer.CloseConnection();
 		}
 

@@ -67,7 +67,7 @@ namespace IxmeZo.Mseries.AppServer
                 traceLogger.Trace("");
             }
 
-			this.username = System.Environment.UserName + "\\" + System.Environment.UserDomainName;
+			this.username = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
 			this.pingSender = new Ping();
 			this.pingOptions = new PingOptions();
 			
@@ -188,7 +188,7 @@ namespace IxmeZo.Mseries.AppServer
 
             if (userChunks.Length == 2)
             {
-                if ((tempDomain.Length == 0) && (userChunks[0].Length > 0))
+                if (String.IsNullOrEmpty(tempDomain) && (userChunks[0].Length > 0))
                 {
                     tempDomain = userChunks[0];
                 }
@@ -209,7 +209,7 @@ namespace IxmeZo.Mseries.AppServer
                 }
             }
 
-            if (tempDomain.Length > 0)
+            if (!String.IsNullOrEmpty(tempDomain))
             {
                 this.username = tempDomain + "\\" + tempUser;
             }
@@ -1206,7 +1206,7 @@ namespace IxmeZo.Mseries.AppServer
 
 
 		//*********************************************************************************
-		// Summary: returns ping timeout value for registry (seconds)
+		// Summary: returns ping timeout value for registry (seconds), in milliseconds
 		//*********************************************************************************
 		int GetPingTimeout()
 		{
@@ -1263,6 +1263,8 @@ namespace IxmeZo.Mseries.AppServer
 			{
 			}
 			
+			adjustedTimeout = adjustedTimeout * 1000; // Convert to milliseconds.
+
 			return adjustedTimeout;
 		}
 
