@@ -247,5 +247,46 @@ namespace IxmeZo.Tests
 				StringAssert.Contains("before export", text("mlog.mmf"));
 			}
 		}
+
+		[Test]
+		public void ExportRunAgainBeforeCloseZipsTheSameThreeFiles()
+		{
+			ExporterServer exporter = (ExporterServer)AppServiceFixture.InService(() =>
+			{
+				string directory = Path.Combine(Path.GetTempPath(), "IxmeZoExport-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(directory);
+				return new ExporterServer(directory, new AppServerMgr(), new ConfigMgr("", "", "Tests", "", 0, 0), new AppServerLog("", "", "Tests", "", 0, 0));
+			});
+			Action waitForIt = () => { for (int i = 0; i < 100 && !exporter.IsExportComplete(); i++) Thread.Sleep(100); };
+			exporter.Export();
+			exporter.Export();
+			waitForIt();
+			exporter.Export();
+			waitForIt();
+			int got;
+			byte[] zip = exporter.Read(0, 1 << 20, out got);
+			exporter.CloseExport();
+			using (ZipArchive archive = new ZipArchive(new MemoryStream(zip, 0, got)))
+				CollectionAssert.AreEquivalent(new[] { "Version.txt", "config.xml", "mlog.mmf" }, archive.Entries.Select(e => e.Name));
+		}
+
+		[Test]
+		public void ExportThatFailsIsReportedAndTheServiceStaysUp()
+		{
+			// a machine whose personality key has no TargetType value
+			AppServiceFixture.InService(() => Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\K2Personality", "Other", "1"));
+			try
+			{
+				AppServerMgrProxy proxy = AppServiceFixture.Connect();
+				string path = proxy.Export();
+				Assert.Throws<ApplicationException>(() => { for (int i = 0; i < 100 && !proxy.IsExportComplete(path); i++) Thread.Sleep(100); });
+				proxy.CloseExport(path);
+				Assert.GreaterOrEqual(proxy.AppServerCount, 0);
+			}
+			finally
+			{
+				AppServiceFixture.InService(() => Registry.LocalMachine.DeleteSubKey("SOFTWARE\\K2Personality", false));
+			}
+		}
 	}
 }

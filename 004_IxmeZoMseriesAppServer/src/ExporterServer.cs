@@ -24,6 +24,8 @@ namespace IxmeZo.Mseries.AppServer
 		private AppServerLog.AppServerLog appServerLog;
 		private AppServerMgr appServerMgr;
 		private bool compressionComplete;
+		private Thread thrd;
+		private Exception exportError;
 		
 		//---------------------------------------------------------------------
 		// Summary:		The constructor
@@ -36,8 +38,7 @@ namespace IxmeZo.Mseries.AppServer
 		{
 			this.directory = directory;
 			// The archive is written into the same directory that is scanned for input files, so a
-			// data.zip left from an earlier export would be picked up by GetFiles and zipped into
-			// the new one.
+			// data.zip left from an earlier export is deleted before the directory is listed.
 			filepath = Path.Combine(directory, @"data.zip");
 			this.configMgr = configMgr;
 			this.appServerLog = appServerLog;
@@ -51,10 +52,16 @@ namespace IxmeZo.Mseries.AppServer
 		//---------------------------------------------------------------------
 		public void Export()
 		{
+			// An earlier export still running finishes first, so two threads never write the
+			// same files.
+			if (thrd != null)
+				thrd.Join();
 			// Reset before the thread starts so a client polling from an earlier export cannot
 			// read a half-written archive.
 			compressionComplete = false;
-			Thread thrd = new Thread(new ThreadStart(ThreadProc));
+			exportError = null;
+			// A failure is kept for IsExportComplete, so it does not end the server.
+			thrd = new Thread(delegate() { try { ThreadProc(); } catch (Exception e) { exportError = e; } });
 			// Below normal priority keeps compression from competing with the server's other work.
 			thrd.Priority = ThreadPriority.BelowNormal;
 			thrd.Start();
@@ -73,6 +80,8 @@ namespace IxmeZo.Mseries.AppServer
 			CreateChannelConfigFile();
 			CreateLogExportFile();
 
+			// A data.zip left from an earlier export is not zipped into the new one.
+			File.Delete(filepath);
 			// Every file in the directory is zipped, not only the three created above.
 			string[] fileNames = Directory.GetFiles(directory);
 			ICSharpCode.SharpZipLib.Checksums.Crc32 crc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
@@ -106,7 +115,7 @@ namespace IxmeZo.Mseries.AppServer
 
 			// DeleteFiles also sets compressionComplete, so readers are released only after the
 			// archive is closed and the inputs are removed. If any step above throws, the flag
-			// stays false and Read keeps refusing.
+			// stays false, Read keeps refusing and IsExportComplete throws.
 			DeleteFiles();
 			GC.Collect();
 		}
@@ -141,11 +150,14 @@ namespace IxmeZo.Mseries.AppServer
 				string strYesOrNo = ((string)reg.GetValue("TargetType")).Trim();
 				if (strYesOrNo == "2")
 					isStandAlone = true;
+				reg.Close();
 			}
 
 			RegistryKey regFSMRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\IxmeZo Group\MAN");
 			if ((regFSMRegKey != null) && (regFSMRegKey.GetValue("FSM1") != null))
 				isSanServer = true;
+			if (regFSMRegKey != null)
+				regFSMRegKey.Close();
 
 			RegistryKey regServerRolesKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\IxmeZo Group\MAN\ServerRoles");
 			if (regServerRolesKey != null)
@@ -160,6 +172,7 @@ namespace IxmeZo.Mseries.AppServer
 							isFtpServer = true;
 					}
 				}
+				regServerRolesKey.Close();
 			}
 			using (StreamWriter sw = new StreamWriter(filepath))
 			{
@@ -319,11 +332,14 @@ namespace IxmeZo.Mseries.AppServer
 	
 		//---------------------------------------------------------------------
 		// Summary:		returns true if the compression thread has finished, false
-		//				otherwise, so the viewer can start reading the file
+		//				otherwise, so the viewer can start reading the file;
+		//				throws if the export failed
 		// Parameter:	void
 		//---------------------------------------------------------------------
 		public bool IsExportComplete()
 		{
+			if (exportError != null)
+				throw new System.ApplicationException("Export failed. " + exportError.Message, exportError);
 			return compressionComplete;
 		}
 	
