@@ -865,12 +865,14 @@ namespace IxmeZo.Mseries.AppServer
                 finally
                 {
                     UnreservePermissionsDialogLock();
+                    chanPermForm.Dispose();
                 }
             }
             else
             {   // do not allow changes since someone else has the lock
                 chanPermForm.EnablePermissionsDialog = false;
                 chanPermForm.ShowDialog();
+                chanPermForm.Dispose();
             }
         }
 

@@ -82,11 +82,11 @@ namespace IxmeZo.Mseries.AppServer
             // not been disposed of.
             if (!this.disposed)
             {
-                // The IDisposable cast throws InvalidCastException if the wrapped object does not
-                // implement it.
                 if (disposeManagedResources)
                 {
-                    ((IDisposable)this.ipluginManager).Dispose();
+                    // A wrapped object that is unreachable, or does not implement IDisposable,
+                    // must not keep the timer running.
+                    try { ((IDisposable)this.ipluginManager).Dispose(); } catch {}
                     // From here on, every forwarding method throws NullReferenceException, since
                     // none of them checks for disposal.
                     this.ipluginManager = null;

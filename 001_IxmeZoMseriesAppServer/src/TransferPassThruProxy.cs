@@ -95,7 +95,8 @@ namespace IxmeZo.Mseries.AppServer
                         proxyParent.RemoveProxyChild(this);
                         this.proxyParent = null;
                     }
-                    ((IDisposable)this.ixfrQueue).Dispose();
+                    // an unreachable queue must not keep the timer running
+                    try { ((IDisposable)this.ixfrQueue).Dispose(); } catch {}
                     // From here on, every forwarding method throws NullReferenceException, since
                     // none of them checks for disposal.
                     this.ixfrQueue = null;

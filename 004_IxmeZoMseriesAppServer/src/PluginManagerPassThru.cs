@@ -89,12 +89,14 @@ namespace IxmeZo.Mseries.AppServer
 			}
 			catch // try again if reconnect was done
 			{
-				// The first exception is swallowed. If the queue is local or reconnect fails, the
-				// out value keeps its default, and an exception from the retry call propagates.
+				// If the queue is local or reconnect fails, the first exception propagates; so does
+				// an exception from the retry call.
 				if (remoteTransferQueue && appServerMgr.ReconnectRemoteTransferQueue())
 				{
 					appServerMgr.PluginManager.EnumeratePlugins(out umlDescs);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -125,6 +127,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.AssetTypeSupported(umlDesc, assetType, out supported);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -155,6 +159,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.RequiresConfiguration(umlDesc, out requiresConfig);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -185,6 +191,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.GetUmlFileType(fileName, out umlFileType);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -215,6 +223,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.GetConfigModule(umlDesc, out moduleName);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -244,6 +254,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.QuerySrcFileTypes(umlDesc, out extensions, out descriptions);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -275,6 +287,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.QueryDstFileTypes(umlDesc, out extensions, out descriptions);
 				}
+				else
+					throw;
 			}
 			finally
 			{
@@ -305,6 +319,8 @@ namespace IxmeZo.Mseries.AppServer
 				{
 					appServerMgr.PluginManager.CompressionFormatSupported(umlDesc, compressionFormat, out supported);
 				}
+				else
+					throw;
 			}
 			finally
 			{
