@@ -1206,7 +1206,7 @@ namespace IxmeZo.Mseries.AppServer
 
 
 		//*********************************************************************************
-		// Summary: returns ping timeout value for registry (seconds), in milliseconds
+		// Summary: returns ping timeout value for registry (seconds) in milliseconds
 		//*********************************************************************************
 		int GetPingTimeout()
 		{
