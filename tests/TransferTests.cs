@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting;
+using System.Runtime.Remoting.Lifetime;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using NUnit.Framework;
@@ -70,6 +71,15 @@ namespace IxmeZo.Tests
 			Assert.AreEqual(XfrQueueClass.StateNone, State(queue, t1));
 			Assert.AreEqual(XfrQueueClass.StateQueued, State(queue, t3));
 			Assert.Throws<ArgumentException>(() => queue.RemoveXfrItem(t1));
+		}
+
+		[Test]
+		public void QueueProxyOfTheRemoteQueueCanBeMarshaledWithALeaseOfItsOwn()
+		{
+			MarshalByRefObject queue = (MarshalByRefObject)Session().CreateXfrQueue("Tests");
+			RemotingServices.Marshal(queue);
+			Assert.AreEqual(TimeSpan.FromMinutes(5), ((ILease)queue.GetLifetimeService()).InitialLeaseTime);
+			RemotingServices.Disconnect(queue);
 		}
 
 		[Test]

@@ -40,6 +40,10 @@ namespace IxmeZo.Mseries.TransferQueue {
 
         private System.Timers.Timer leaseTimer;
         private System.Runtime.Remoting.Lifetime.ILease ilease;
+        /// <summary>
+        /// This proxy's own lease, once it is marshaled; ilease is the remote queue's.
+        /// </summary>
+        private ILease ownLease;
         private RealProxy realProxy;
         private object transparentProxy;
 
@@ -80,14 +84,15 @@ namespace IxmeZo.Mseries.TransferQueue {
         }
 
         /// <summary>
-        /// Reuses the lease set up earlier so that one object is handed back on every call; a
-        /// five-minute initial lease time is applied each time.
+        /// Makes this proxy's own lease once, with a five-minute initial lease time, and hands the
+        /// same one back on every later call.
         /// </summary>
         public override object InitializeLifetimeService() {
-            if (ilease is null)
-                ilease = (ILease)base.InitializeLifetimeService();
-            ilease.InitialLeaseTime = TimeSpan.FromMinutes(5.0);
-            return ilease;
+            if (ownLease is null) {
+                ownLease = (ILease)base.InitializeLifetimeService();
+                ownLease.InitialLeaseTime = TimeSpan.FromMinutes(5.0);
+            }
+            return ownLease;
         }
         #region IDisposable member
         public void Dispose() {
@@ -120,9 +125,9 @@ namespace IxmeZo.Mseries.TransferQueue {
             leaseTimer = new Timer();
             leaseTimer.Interval = 30000.0;
             leaseTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
-            leaseTimer.Enabled = true;
-            // A local, non-remoted queue has no real proxy; ilease then stays null and every timer
-            // tick does nothing.
+            leaseTimer.Enabled = false;
+            // A local, non-remoted queue has no real proxy; ilease then stays null and the timer
+            // stays off.
             realProxy = RemotingServices.IsTransparentProxy(ixfrQueue) ? RemotingServices.GetRealProxy(ixfrQueue) : null;
             if (!(realProxy is null)) {
                 transparentProxy = realProxy.GetTransparentProxy();
