@@ -503,9 +503,14 @@ namespace IxmeZo.Mseries.ChanStatus
 					traceLogger.Trace(IxmeZo.Utility.ServerUtil.ServerUtil.GetParametersString(value));
 				}
 
-				// Unlike the other members, this setter does not wrap SocketException, so callers
-				// see the raw socket error here.
-				ichanStatus.StatusTemplate = value; 
+				try 
+				{
+					ichanStatus.StatusTemplate = value; 
+				}
+				catch (SocketException se)
+				{
+					throw new RemotingTimeoutException(se.Message, se);
+				}
 			}
 		}
 

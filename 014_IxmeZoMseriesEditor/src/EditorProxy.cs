@@ -1425,9 +1425,14 @@ namespace IxmeZo.Mseries.Editor
                 traceLogger.Trace(ServerUtil.GetParametersString(trackUuid, destTrackIndex));
             }
 
-            // This call has no SocketException translation, unlike the other members. A network
-            // failure here surfaces as a raw SocketException.
-            this.itrackEditor.MoveTrack(trackUuid, destTrackIndex);
+            try
+            {
+                this.itrackEditor.MoveTrack(trackUuid, destTrackIndex);
+            }
+            catch (SocketException se)
+            {
+                throw new RemotingTimeoutException(se.Message, se);
+            }
         }
 
         public void ReplaceTrack(string srcUri, object markIn, object markOut, object offset, string trackMaskXml)
