@@ -121,10 +121,15 @@ namespace IxmeZo.Mseries.DVCapture
                     idvCapture = null;
 					ilease = null;
 					// The counter is null when the category never existed, and then neither the
-					// increment nor the decrement happens.
+					// increment nor the decrement happens. A counter failure is swallowed here as
+					// in the constructor, so Dispose still completes.
 					if (_DVCaptureInstances != null)
 					{
-						_DVCaptureInstances.Decrement();
+						try
+						{
+							_DVCaptureInstances.Decrement();
+						}
+						catch {}
 					}
 				}
 				this.disposed = true;

@@ -1212,6 +1212,7 @@ namespace IxmeZo.Mseries.MediaMgr
             dlg.Text = "Permission settings for " + binName;
 
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 		
 		/// <summary>

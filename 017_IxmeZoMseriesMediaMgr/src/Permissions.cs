@@ -1002,6 +1002,7 @@ namespace IxmeZo.Mseries.MediaMgr
         {
             DirectoryEntry entry=new DirectoryEntry(adPath);
             PropertyCollection props = entry.Properties;
+            entry.Dispose();
             // Everything after the first eight characters is kept and its slashes become
             // backslashes. Only the last two segments are returned, so a remainder of
             // "DOM/Site/User" becomes "Site\User".
