@@ -48,7 +48,7 @@ namespace IxmeZo.Mseries.TransferQueue {
         private object transparentProxy;
 
         /// <summary>
-        /// Starts the lease timer right away, so the remote object's lease is kept alive from
+        /// Sets up the lease timer right away, so a remote queue's lease is kept alive from
         /// construction on.
         /// </summary>
         public TransferQueueProxy(int systemTimeout, IXfrQueue ixfrQueue, IProxyParent proxyParent) {
