@@ -491,7 +491,8 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 						
 						jr.MoveToAttribute("ExploreAllow");
 
-						if (jr.Value == "0")
+						// a missing attribute leaves the reader on the one before: its value is not this one's
+						if (jr.Name == "ExploreAllow" && jr.Value == "0")
 						{
 							this.ExploreBinAllowedForFTP = false;
 							this.RenameClipsAllowedForFTP = false;
@@ -500,14 +501,14 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 
 						jr.MoveToAttribute("RenameAllow");
 
-						if (jr.Value == "0")
+						if (jr.Name == "RenameAllow" && jr.Value == "0")
 						{
 							this.RenameClipsAllowedForFTP = false;
 						}
 						
 						jr.MoveToAttribute("DeleteAllow");
 
-						if (jr.Value == "0")
+						if (jr.Name == "DeleteAllow" && jr.Value == "0")
 						{
 							this.DeleteClipsAllowedForFTP = false;
 						}
