@@ -31,6 +31,8 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 	{
 		private bool bInUse = false;
 		string lockholder = string.Empty;
+		// the signed-in user who took the lock; empty when a Renew took it again (holder unknown)
+		string lockholderUser = string.Empty;
 		ServerUtil.EventLogger m_log;
 
 		public Gateway()
@@ -76,6 +78,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 						bInUse = true;
 						isFirstRequest = true;
 						lockholder = lockholderName;
+						lockholderUser = ((UserCredentials2) CallContext.GetData("UserCredentials")).Name;
 					}
 				}
 			}
@@ -107,9 +110,15 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 
 		public bool Release()
 		{
+			// only an administrator who holds the lock may release it
+			if (!CheckLogin())
+				return false;
 			lock (this)
 			{
+				if (bInUse && lockholderUser != string.Empty && lockholderUser != ((UserCredentials2) CallContext.GetData("UserCredentials")).Name)
+					return false;
 				bInUse = false;
+				lockholderUser = string.Empty;
 			}
 
 			return true;

@@ -85,8 +85,8 @@ namespace IxmeZo.SANTests
 			IGateway gateway = Get<IGateway>("IGateway");
 			bool isAuthenticated, isFirst;
 			string name = "first";
-			gateway.Release();
 			As("sanadmin", "adminpw");
+			gateway.Release();
 			Assert.IsTrue(gateway.Authorize(ref name, out isAuthenticated, out isFirst));
 			Assert.IsTrue(isAuthenticated && isFirst);
 			name = "second";
@@ -95,7 +95,12 @@ namespace IxmeZo.SANTests
 			Assert.IsTrue(isAuthenticated);
 			Assert.IsFalse(isFirst);
 			Assert.AreEqual("first", name);
-			gateway.Release();
+			// only the holder releases the lock
+			Assert.IsFalse(gateway.Release());
+			CallContext.FreeNamedDataSlot("UserCredentials");
+			Assert.IsFalse(gateway.Release());
+			As("sanadmin", "adminpw");
+			Assert.IsTrue(gateway.Release());
 		}
 
 		[Test]
