@@ -1,7 +1,7 @@
 // Stand-ins for the storage and HBA tools that the SAN service runs, kept plain: run as
 // GetHBAInfo       the HBA tool: writes the iSCSI HBA ports listed in the settings file (lines
 //                  "hba<TAB>PortNN<TAB>IpAddress<TAB>SubnetMask", an empty value not written) under
-//                  HKLM\Software\IxmeZo\SANConfig\iSCSIPorts;
+//                  HKLM\Software\IxmeZo\SANConfig\iSCSIPorts, and prints a line for each;
 // cvlabel.exe      the storage file system's disk labeller (-l -G): prints the disk labels listed in the
 //                  settings file (lines "disk<TAB>label");
 // ConfigiScsiDrives  "<fs config> <label file> [-enum|-removeall]": keeps the media drive targets that it
@@ -52,6 +52,7 @@ namespace SANStubs
 			{
 				foreach (string[] f in Conf.Lines("hba"))
 				{
+					Console.WriteLine(@"HKLM\Software\IxmeZo\SANConfig\iSCSIPorts\{0}: IpAddress {1}, SubnetMask {2}", f[1], f[2], f[3]);
 					using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\IxmeZo\SANConfig\iSCSIPorts\" + f[1]))
 					{
 						if (f[2].Length > 0)

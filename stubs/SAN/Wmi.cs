@@ -1,7 +1,8 @@
 // Stand-in for WMI (the System.Management classes that the SAN service uses), kept plain. It knows the
 // instances listed in the stand-ins' settings file ($IXMEZO_SAN_CONF, lines "wmi<TAB>Class<TAB>Name=Value..."),
-// none without it, and keeps in memory what it is told (Win32_Service's ChangeStartMode; the service
-// control stand-in starts and stops the Win32_Service instances).
+// none without it, and keeps in memory what it is told (Win32_Service's ChangeStartMode: the mode
+// Automatic reads back as the StartMode Auto, as in WMI; the service control stand-in starts and stops
+// the Win32_Service instances).
 using System;
 using System.Collections;
 
@@ -92,7 +93,7 @@ namespace System.Management
 			{
 				throw new ManagementException("Method not found");
 			}
-			Values["StartMode"] = args[0];
+			Values["StartMode"] = "Automatic".Equals(args[0]) ? "Auto" : args[0];
 			return 0u;
 		}
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting.Messaging;
+using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using NUnit.Framework;
@@ -204,6 +205,34 @@ namespace IxmeZo.SANTests
 			StringAssert.Contains("IPAddress=\"10.1.1.5\" SubnetMask=\"255.255.255.0\"", xml);
 			// a port with no address of its own has none
 			StringAssert.Contains("MACAddress=\"port02\" IPAddress=\"\" SubnetMask=\"255.255.255.0\"", xml);
+		}
+
+		[Test]
+		public void ISCSIHBAConfigurationListsMorePortsThanAPipeHolds()
+		{
+			// GetHBAInfo prints a line for each of 1000 ports, more than a pipe holds
+			string dir = TestContext.CurrentContext.TestDirectory, conf = Path.Combine(dir, "san-many-ports.conf"), xml = null;
+			using (StreamWriter writer = new StreamWriter(conf))
+			{
+				for (int i = 0; i < 1000; i++)
+				{
+					writer.WriteLine("hba\tPort{0:0000}\t10.3.{1}.{2}\t255.255.0.0", i + 100, i / 250, i % 250);
+				}
+			}
+			Environment.SetEnvironmentVariable("IXMEZO_SAN_CONF", conf);
+			bool read = false;
+			Thread call = new Thread(() => read = Get<IBridge>("IBridge").GetISCSIHBAConfiguration(ref xml));
+			call.IsBackground = true;
+			try
+			{
+				call.Start();
+				Assert.IsTrue(call.Join(60000) && read);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IXMEZO_SAN_CONF", Path.Combine(dir, "san-test.conf"));
+			}
+			StringAssert.Contains("MACAddress=\"port1099\" IPAddress=\"10.3.3.249\"", xml);
 		}
 
 		[Test]

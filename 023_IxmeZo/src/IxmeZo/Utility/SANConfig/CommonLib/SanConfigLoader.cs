@@ -96,12 +96,12 @@ namespace IxmeZo.Utility.SANConfig.CommonLib
 
 
 		/// <summary>
-		/// Waits for exit before returning the redirected output. A child that writes more than the
-		/// pipe buffer can block on a full pipe while this waits, so both stall.
+		/// Reads all output before waiting for exit, so a child that writes more than the pipe
+		/// buffer cannot stall the wait, and returns a reader over that output.
 		/// </summary>
 		public static System.IO.StreamReader Execute(string cmdLine, string arguments)
 		{
-
+			string output;
 			System.Diagnostics.Process proc = new System.Diagnostics.Process();
 			try
 			{		
@@ -111,19 +111,24 @@ namespace IxmeZo.Utility.SANConfig.CommonLib
 				proc.StartInfo.CreateNoWindow = true;
 				proc.StartInfo.RedirectStandardOutput = true;
 				proc.Start();
+				output = proc.StandardOutput.ReadToEnd();
 				proc.WaitForExit();
 			}
 			catch (Exception)
 			{
 				throw new Exception("Failed to execute the command " + cmdLine + " " + arguments + ".");
 			}
+			finally
+			{
+				proc.Close();
+			}
 
-			return proc.StandardOutput;
+			return new System.IO.StreamReader(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(output)));
 		}
 
 		/// <summary>
-		/// The process is started and not awaited or disposed. The method returns true or throws;
-		/// it never returns false.
+		/// The process is started and not awaited; its handle is released. The method returns true
+		/// or throws; it never returns false.
 		/// </summary>
 		public static bool ExecuteNoWait(string cmdLine, string arguments)
 		{
@@ -139,6 +144,10 @@ namespace IxmeZo.Utility.SANConfig.CommonLib
 			{
 				success = false;
 				throw new Exception("Failed to execute the command " + cmdLine + " " + arguments + ".");
+			}
+			finally
+			{
+				proc.Close();
 			}
 
 			return success;
@@ -166,6 +175,10 @@ namespace IxmeZo.Utility.SANConfig.CommonLib
 			catch (Exception)
 			{
 				throw new Exception("Failed to execute the command " + cmdLine + " " + arguments + ".");
+			}
+			finally
+			{
+				proc.Close();
 			}
 
 			return result;
@@ -201,9 +214,12 @@ namespace IxmeZo.Utility.SANConfig.CommonLib
 				string path = "Win32_Service.Name='" + EscapeWmiString(serviceName) + "'";
 				System.Management.ManagementPath p = new System.Management.ManagementPath(path);  
 				System.Management.ManagementObject ManagementObj = new System.Management.ManagementObject(p);
-				// WMI returns the ChangeStartMode result code as the return value, which is
-				// ignored; only a thrown exception makes this method return false.
-				ManagementObj.InvokeMethod("ChangeStartMode",new object[] {startMode});
+				// WMI returns the ChangeStartMode result code as the return value: a nonzero code
+				// (for example access denied), like a thrown exception, makes this method return false.
+				if (Convert.ToUInt32(ManagementObj.InvokeMethod("ChangeStartMode",new object[] {startMode})) != 0)
+				{
+					return false;
+				}
 
 				if( startMode == "Automatic" )
 				{
@@ -237,7 +253,7 @@ namespace IxmeZo.Utility.SANConfig.CommonLib
             System.Management.ManagementPath p = new System.Management.ManagementPath(path);
             System.Management.ManagementObject ManagementObj = new System.Management.ManagementObject(p);
             string startMode = ManagementObj["StartMode"].ToString(); 
-            isEnabled = (startMode == "Automatic" || startMode == "Manual");
+            isEnabled = (startMode == "Auto" || startMode == "Manual");
 
             return true;
 		}
