@@ -144,6 +144,8 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			{
 				if (vreader != null)
 					vreader.Close(); 
+				if (textReader != null)
+					textReader.Close();
 			}
 			#endregion
 
@@ -381,6 +383,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			{
 				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.NASServer.ToString());
 			}
+			gvmanSW.Close();
 			return true;
 		}
 
@@ -433,6 +436,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			{
 				gvmanSW.SetValue((iRoleCount++).ToString(), RoleTypeEnum.NASServer.ToString());
 			}
+			gvmanSW.Close();
 			return true;
 		}
 
@@ -625,10 +629,12 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			return true;
 		}
 
-		// Log the validation message. 
+		// Log the validation message; an error refuses the configuration. 
 		private void ValidationCallBack(object sender, ValidationEventArgs args) 
 		{ 
 			m_log.Write(args.Message, ServerUtil.EventLogger.EventSeverity.Warning);
+			if (args.Severity == XmlSeverityType.Error)
+				throw args.Exception;
 		}
 
 		

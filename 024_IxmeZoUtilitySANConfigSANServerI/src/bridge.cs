@@ -243,6 +243,8 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                                 }
                             }
                         } //foreach
+                        hbaKey.Close();
+                        gibrKey.Close();
                     } //if (stdout.IndexOf("Error") == -1)
                     else
                     {
@@ -287,6 +289,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                 {
                     regKey.SetValue("IpAddress", IPAddress);
                     regKey.SetValue("SubnetMask", subnetMask);
+                    regKey.Close();
                 }
             }
             else
@@ -423,6 +426,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                 return false;
             }
 
+            StreamReader rdr = null;
             try
             {
                 string result;
@@ -433,7 +437,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                     // where ConfigiScsiDrives is expected to have written it.
                     if (File.Exists("TargetOutput.txt"))
                     {
-                        StreamReader rdr = File.OpenText("TargetOutput.txt");
+                        rdr = File.OpenText("TargetOutput.txt");
                         string line;
 
                         while ((line = rdr.ReadLine()) != null)
@@ -463,10 +467,9 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                                 }
                             }
 
-                            // If the exposed loop hit end of file, line is null here and the Trim
-                            // call throws. The catch then returns false, with whatever was already
-                            // added left in the lists.
-                            if (line.Trim().ToLower().IndexOf("[MediaDriveUnexposedTargets]".Trim().ToLower()) != -1)
+                            // If the exposed loop hit end of file, line is null here: there is no
+                            // unexposed section.
+                            if (line != null && line.Trim().ToLower().IndexOf("[MediaDriveUnexposedTargets]".Trim().ToLower()) != -1)
                             {
                                 line = rdr.ReadLine();
                                 if (line != null && (line != String.Empty))
@@ -498,6 +501,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
             {
                 m_log.Write("EnumerateiSCSIMediaDrives() " + ex.Message);
                 rc = false;
+            }
+            finally
+            {
+                if (rdr != null)
+                    rdr.Close();
             }
 
             return rc;
@@ -661,7 +669,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
             String args;
             try
             {
-                args = String.Format("{0} {1} -removeall", m_snfsHelper.GetFileSystemConfigFilePath(), LABELFILE_LOCATION);
+                args = String.Format("{0} {1} -removeall", new FileSystemServer().IsFileSystemServer() ? m_snfsHelper.GetFileSystemConfigFilePath() : FSS_CONFIG_LOCATION, LABELFILE_LOCATION);
                 // Any error text in the tool's output is ignored here. Only an exception makes
                 // Purge fail.
                 Utils.Execute("ConfigiScsiDrives", args);

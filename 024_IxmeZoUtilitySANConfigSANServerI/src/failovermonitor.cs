@@ -68,9 +68,10 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		/// </remarks>
 		public bool TakeOffline()
 		{
+			ServiceController service = null;
 			try 
 			{
-				ServiceController service = GetFMSvcController();
+				service = GetFMSvcController();
 				if (service == null)
 				{
 					return false;
@@ -97,6 +98,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				m_log.Write("Error while stopping Metadataservice: " + e.Message);
 				return false;
 			}
+			finally
+			{
+				if (service != null)
+					service.Close();
+			}
 
 			return true;
 		}
@@ -104,9 +110,10 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 
         public bool IsOnline()
 		{
+			ServiceController service = null;
 			try
 			{
-				ServiceController service = GetFMSvcController();
+				service = GetFMSvcController();
 				if (service == null)
 				{
 					return false;
@@ -122,13 +129,19 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				m_log.Write("DbServer.IsOnline()" + e.Message);
 				return false;
 			}
+			finally
+			{
+				if (service != null)
+					service.Close();
+			}
 		}
 
 		public bool BringOnline()
 		{
+			ServiceController service = null;
 			try
 			{
-				ServiceController service = GetFMSvcController();
+				service = GetFMSvcController();
 				if (service == null)
 				{
 					return false;
@@ -151,6 +164,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			{
 				m_log.Write("Error while starting Metadataservice: " + e.Message);
 				return false;
+			}
+			finally
+			{
+				if (service != null)
+					service.Close();
 			}
 			return true;
 		}
@@ -193,6 +211,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				if ( supKey != null )
 				{
 					supKey.SetValue(reglabel_switchAddress, switchAddress );
+					supKey.Close();
 					success = true;
 				}
 			}
@@ -231,6 +250,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				{
 					supKey.SetValue(reglabel_redundant, redundantName );
 				}
+				supKey.Close();
 			}
 			catch ( Exception e )
 			{
@@ -250,7 +270,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
         /// </summary>
         public bool Purge( )
 		{
-			RegistryKey limKey;
+			RegistryKey limKey = null;
 			try 
 			{
 				limKey = Registry.LocalMachine.OpenSubKey( @"Software\IxmeZo Group\MAN", true );
@@ -282,6 +302,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			catch ( Exception e ) {
                 m_log.Write( "FailoverMonitor.Purge: Unable to delete registry values. " + e.Message );
 				return false;
+			}
+			finally
+			{
+				if ( null != limKey )
+					limKey.Close();
 			}
 
 			return true;

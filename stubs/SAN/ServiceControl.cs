@@ -43,6 +43,10 @@ namespace System.ServiceProcess
 			Service()["State"] = "Stopped";
 		}
 
+		public void Close()
+		{
+		}
+
 		public static ServiceController[] GetServices()
 		{
 			ArrayList services = new ArrayList();

@@ -146,12 +146,12 @@ namespace IxmeZo.SANTests
 		}
 
 		[Test]
-		public void SchemaCheckLogsABadConfigurationAsAWarning()
+		public void SchemaCheckLogsAndRefusesABadConfiguration()
 		{
 			StringWriter log = new StringWriter();
 			TextWriterTraceListener listener = new TextWriterTraceListener(log);
 			Trace.Listeners.Add(listener);
-			Assert.IsTrue(Get<ISANServer>("ISANServer").SaveSANConfigurationFile("<SANConfig xmlns=\"http://www.vendor.example/SANcfg\" />"));
+			Assert.IsFalse(Get<ISANServer>("ISANServer").SaveSANConfigurationFile("<SANConfig xmlns=\"http://www.vendor.example/SANcfg\" />"));
 			Trace.Listeners.Remove(listener);
 			StringAssert.Contains("Warning: The 'http://www.vendor.example/SANcfg:SANConfig' element is not declared.", log.ToString());
 		}
