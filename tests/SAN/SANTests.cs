@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting.Messaging;
+using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using NUnit.Framework;
@@ -85,8 +86,8 @@ namespace IxmeZo.SANTests
 			IGateway gateway = Get<IGateway>("IGateway");
 			bool isAuthenticated, isFirst;
 			string name = "first";
-			gateway.Release();
 			As("sanadmin", "adminpw");
+			gateway.Release();
 			Assert.IsTrue(gateway.Authorize(ref name, out isAuthenticated, out isFirst));
 			Assert.IsTrue(isAuthenticated && isFirst);
 			name = "second";
@@ -95,7 +96,12 @@ namespace IxmeZo.SANTests
 			Assert.IsTrue(isAuthenticated);
 			Assert.IsFalse(isFirst);
 			Assert.AreEqual("first", name);
-			gateway.Release();
+			// only the holder releases the lock
+			Assert.IsFalse(gateway.Release());
+			CallContext.FreeNamedDataSlot("UserCredentials");
+			Assert.IsFalse(gateway.Release());
+			As("sanadmin", "adminpw");
+			Assert.IsTrue(gateway.Release());
 		}
 
 		[Test]
@@ -140,12 +146,12 @@ namespace IxmeZo.SANTests
 		}
 
 		[Test]
-		public void SchemaCheckLogsABadConfigurationAsAWarning()
+		public void SchemaCheckLogsAndRefusesABadConfiguration()
 		{
 			StringWriter log = new StringWriter();
 			TextWriterTraceListener listener = new TextWriterTraceListener(log);
 			Trace.Listeners.Add(listener);
-			Assert.IsTrue(Get<ISANServer>("ISANServer").SaveSANConfigurationFile("<SANConfig xmlns=\"http://www.vendor.example/SANcfg\" />"));
+			Assert.IsFalse(Get<ISANServer>("ISANServer").SaveSANConfigurationFile("<SANConfig xmlns=\"http://www.vendor.example/SANcfg\" />"));
 			Trace.Listeners.Remove(listener);
 			StringAssert.Contains("Warning: The 'http://www.vendor.example/SANcfg:SANConfig' element is not declared.", log.ToString());
 		}
@@ -199,6 +205,34 @@ namespace IxmeZo.SANTests
 			StringAssert.Contains("IPAddress=\"10.1.1.5\" SubnetMask=\"255.255.255.0\"", xml);
 			// a port with no address of its own has none
 			StringAssert.Contains("MACAddress=\"port02\" IPAddress=\"\" SubnetMask=\"255.255.255.0\"", xml);
+		}
+
+		[Test]
+		public void ISCSIHBAConfigurationListsMorePortsThanAPipeHolds()
+		{
+			// GetHBAInfo prints a line for each of 1000 ports, more than a pipe holds
+			string dir = TestContext.CurrentContext.TestDirectory, conf = Path.Combine(dir, "san-many-ports.conf"), xml = null;
+			using (StreamWriter writer = new StreamWriter(conf))
+			{
+				for (int i = 0; i < 1000; i++)
+				{
+					writer.WriteLine("hba\tPort{0:0000}\t10.3.{1}.{2}\t255.255.0.0", i + 100, i / 250, i % 250);
+				}
+			}
+			Environment.SetEnvironmentVariable("IXMEZO_SAN_CONF", conf);
+			bool read = false;
+			Thread call = new Thread(() => read = Get<IBridge>("IBridge").GetISCSIHBAConfiguration(ref xml));
+			call.IsBackground = true;
+			try
+			{
+				call.Start();
+				Assert.IsTrue(call.Join(60000) && read);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IXMEZO_SAN_CONF", Path.Combine(dir, "san-test.conf"));
+			}
+			StringAssert.Contains("MACAddress=\"port1099\" IPAddress=\"10.3.3.249\"", xml);
 		}
 
 		[Test]
