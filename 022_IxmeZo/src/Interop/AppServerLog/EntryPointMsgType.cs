@@ -1,6 +1,8 @@
+using System.Runtime.InteropServices;
+
 namespace Interop.AppServerLog
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("89BB84AA-610E-43EF-B4C2-90865121A3E9", "Interop.AppServerLog.EntryPointMsgType")]
+    [TypeIdentifier("89BB84AA-610E-43EF-B4C2-90865121A3E9", "Interop.AppServerLog.EntryPointMsgType")]
     public enum EntryPointMsgType
     {
         eStartupMsg,
