@@ -6,7 +6,7 @@ host=$(hostname)
 host=${host%%.*}
 group() { getent group "$1" >/dev/null || groupadd "$1"; }
 user() { id "$1" >/dev/null 2>&1 || useradd -M -s /usr/sbin/nologin "$1"; [ -z "$2" ] || usermod -a -G "$2" "$1"; }
-# channel access security tests (issue 8); a role is the group of that exact name, TESTDOM\ixchanops too
+# channel access security tests; a role is the group of that exact name, TESTDOM\ixchanops too
 group ixchanops
 group 'TESTDOM\ixchanops'
 user ixchanok 'ixchanops,TESTDOM\ixchanops'
@@ -18,7 +18,7 @@ group "$host\\K2Administrators"
 user sanadmin 'BUILTIN\Administrators'
 user sank2admin "$host\\K2Administrators"
 user sanuser
-# media access tests (issue 5): BUILTIN\Administrators (no members), MediaAccessTest's StandardUser, RestrictedUser, and the FTP account movie
+# media access tests: BUILTIN\Administrators (no members), MediaAccessTest's StandardUser, RestrictedUser, and the FTP account movie
 group ixadmins
 user ixstandard
 user ixrestricted
