@@ -12,7 +12,7 @@ group 'TESTDOM\ixchanops'
 user ixchanok 'ixchanops,TESTDOM\ixchanops'
 user ixchandeny 'ixchanops,TESTDOM\ixchanops'
 # SAN configuration service tests: sanadmin in BUILTIN\Administrators and sank2admin in
-# <host>\K2Administrators, the two roles that 024 Gateway.CheckLogin accepts, and sanuser in neither
+# <host>\K2Administrators, the two roles that Gateway.CheckLogin accepts, and sanuser in neither
 group 'BUILTIN\Administrators'
 group "$host\\K2Administrators"
 user sanadmin 'BUILTIN\Administrators'

@@ -1,4 +1,4 @@
-// Namespaces that the first commit imports and takes nothing from (024 Gateway.cs, SANServer.cs).
+// Namespaces that Gateway.cs and SANServer.cs import and take nothing from.
 namespace IxmeZo.Utility.SANConfig.ConfigLoadPattern
 {
 }

@@ -1,7 +1,7 @@
 // Stand-in for the engine's COM server AppServerLog (the entry-point log), kept plain: an in-memory log.
 // Every AppServerLogClass in the process writes to one static message store; owner info, subsystem, read format,
 // open file name and read position belong to each instance. Error and fatal messages are also kept as traps.
-// The coclass interface AppServerLog and the enum EntryPointMsgType are declared in 007_Interop.
+// The coclass interface AppServerLog and the enum EntryPointMsgType are declared in the other AppServerLog.cs.
 // Constants chosen here: MaxMsgCount = 10000 (older messages and traps are dropped beyond it), Version = 3.
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@
 // SetConfigXml takes a configuration only from an owner that signed in (a user token from SetOwnerInfo) and refuses
 // any other with UnauthorizedAccessException; it refuses a configuration that ValidateConfigXml refuses with a
 // COMException (E_INVALIDARG) and keeps the one it had.
-// IAppServerLogOwner is Interop.AppServerLog's: 009 ConfigMgr.cs imports both namespaces and casts to it.
+// IAppServerLogOwner is Interop.AppServerLog's: ConfigMgr.cs imports both namespaces and casts to it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

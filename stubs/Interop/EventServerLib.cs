@@ -38,7 +38,7 @@ namespace Interop.EventServerLib
 	// One per channel, made by the controller's GetScheduleEditor. An empty afterEventId appends.
 	public class ScheduleEditorClass : MarshalByRefObject, IScheduleEditor
 	{
-		// EVTSRV_EVENT_NOT_FOUND (SchedulerErrors in 019 ScheduleEditorProxy.cs)
+		// EVTSRV_EVENT_NOT_FOUND (SchedulerErrors in ScheduleEditorProxy.cs)
 		private const int EventNotFound = unchecked((int)0x80040023);
 
 		private readonly XElement list;

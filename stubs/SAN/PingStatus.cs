@@ -1,5 +1,5 @@
 // Stand-in for the WMI class wrapper ROOT.CIMV2.win32.PingStatus (Win32_PingStatus, made by mgmtclassgen),
-// which 023 Utils.Ping uses. It really pings, with System.Net.NetworkInformation.Ping.
+// which Utils.Ping uses. It really pings, with System.Net.NetworkInformation.Ping.
 using System;
 using System.Net.NetworkInformation;
 

@@ -1,4 +1,4 @@
-/* setcomputername.c -- STAND-IN for kernel32's SetComputerNameA (024 SANServer.ChangeHostname), built
+/* setcomputername.c -- STAND-IN for kernel32's SetComputerNameA (SANServer.ChangeHostname), built
  * into libkernel32.so by stubs/signin/signin.targets (item SigninKernel32Source). It keeps the name it
  * is told and changes nothing on this machine (on Windows the new name only takes effect at the next
  * start). Returns nonzero, as the call does when it succeeds. */

@@ -1,5 +1,5 @@
 /* signin.c -- STAND-IN for Windows sign-in and account look-ups (advapi32.dll, kernel32.dll), so
- * the first commit's P/Invokes run under Mono on Linux. It is NOT a security boundary: it signs in
+ * the code's P/Invokes run under Mono on Linux. It is NOT a security boundary: it signs in
  * only the accounts listed in its settings file, with plain-text passwords, and refuses all others.
  * Built twice from this file, as libadvapi32.so and libkernel32.so (see signin.targets).
  *

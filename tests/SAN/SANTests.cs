@@ -40,7 +40,7 @@ namespace IxmeZo.SANTests
 				Directory.Delete(registry, true);
 			}
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-			// the folder 023 Utils.sanConfigFileDir takes first: the backup then lands here, not in /usr
+			// the folder Utils.sanConfigFileDir takes first: the backup then lands here, not in /usr
 			Directory.CreateDirectory(Utils.defaultFileDir);
 			Environment.SetEnvironmentVariable("IXMEZO_SIGNIN_CONF", Path.Combine(dir, "signin-test.conf"));
 			Environment.SetEnvironmentVariable("IXMEZO_SAN_CONF", Path.Combine(dir, "san-test.conf"));
