@@ -58,7 +58,7 @@ namespace Interop.AppServerLog
 		EPSUB_NONE = 0,
 	}
 
-	// The Guid is the CLSID that 007 ChanStatus.cs and 015 Editor.cs activate.
+	// The Guid is the entry-point log's CLSID.
 	[Guid("17299374-2B43-4BB9-9D08-37F398E4E800")]
 	public class AppServerLogClass : MarshalByRefObject, AppServerLog, IAppServerLog2, IAppServerLog3, IAppServerLogOwner
 	{
