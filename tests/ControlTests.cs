@@ -290,7 +290,7 @@ namespace IxmeZo.Tests
 		{
 			public DeadLink(Type type) : base(type) { }
 
-			public override IMessage Invoke(IMessage msg) => new ReturnMessage(new SocketException(10061), (IMethodCallMessage)msg);
+			public override IMessage Invoke(IMessage msg) => new ReturnMessage(new SocketException((int)SocketError.ConnectionRefused), (IMethodCallMessage)msg);
 		}
 
 		[Test]
