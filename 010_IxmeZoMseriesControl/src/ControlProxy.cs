@@ -328,7 +328,7 @@ namespace IxmeZo.Mseries.Control
                     if (state == LeaseState.Active && seconds2Expire <= 60)
                     {
                         // Renew the lease for two minutes
-                        TimeSpan responseTime = ilease.Renew(TimeSpan.FromMinutes(2));
+                        ilease.Renew(TimeSpan.FromMinutes(2));
                     }
                 }
             }
