@@ -219,9 +219,9 @@ namespace IxmeZo.Mseries.Control
             // The COM signature takes the time as a ref object, so the string is boxed in and cast
             // back out. A null stays null; a non-string result makes the cast throw
             // InvalidCastException.
-            object ttimeremaining = timeRemaining;
-            isimpleController.GetStorage(volume, out totalStorage, out remainingStorage, ref ttimeremaining);
-            timeRemaining = (string)ttimeremaining;
+            object boxedTimeRemaining = timeRemaining;
+            isimpleController.GetStorage(volume, out totalStorage, out remainingStorage, ref boxedTimeRemaining);
+            timeRemaining = (string)boxedTimeRemaining;
         }
 
         public object GetResourceProperty(string resType, int resNum, string propertyQuery)
