@@ -247,8 +247,7 @@ namespace IxmeZo.Mseries.Control
             // The COM schedule editor is wrapped in the managed ScheduleEditor type, which is what
             // callers receive.
             Interop.EventServerLib.IScheduleEditor scheduleEd = (Interop.EventServerLib.IScheduleEditor)isimpleController2.GetScheduleEditor();
-            ScheduleEditor.ScheduleEditor schededitor = new ScheduleEditor.ScheduleEditor(scheduleEd);
-            return schededitor;
+            return new ScheduleEditor.ScheduleEditor(scheduleEd);
         }
 
         public void StartScheduler(string xml)
@@ -400,8 +399,7 @@ namespace IxmeZo.Mseries.Control
             // Wrapped in the managed Editor type. No owner info is set on this editor, unlike
             // GetPreviewEditor.
             Interop.EditMgr.ISimpleEditor simpleUnitEditor = (Interop.EditMgr.ISimpleEditor)isimplePlayerRecorder.GetEditor();
-            Editor.Editor ed = new Editor.Editor(simpleUnitEditor);
-            return ed;
+            return new Editor.Editor(simpleUnitEditor);
         }
 
         public void Stop()
@@ -628,15 +626,13 @@ namespace IxmeZo.Mseries.Control
         {
             // Wrapped like GetEditor, again without setting owner info.
             Interop.EditMgr.ISimpleEditor simpleUnitEditor = (Interop.EditMgr.ISimpleEditor)isubchannel.GetSubEditor();
-            Editor.Editor ed = new Editor.Editor(simpleUnitEditor);
-            return ed;
+            return new Editor.Editor(simpleUnitEditor);
         }
 
         public ISimpleEditor GetSubPreviewEditor()
         {
             Interop.EditMgr.ISimpleEditor simpleUnitEditor = (Interop.EditMgr.ISimpleEditor)isubchannel.GetSubPreviewEditor();
-            Editor.Editor ed = new Editor.Editor(simpleUnitEditor);
-            return ed;
+            return new Editor.Editor(simpleUnitEditor);
         }
 
         public object GetSubPreviewProperty(string propertyQuery)
