@@ -1066,8 +1066,8 @@ namespace IxmeZo.Mseries.AppServer
         /// This requires domain credentials and that the instance of this app is in local mode.
         /// </summary>
         /// <param name="chanNum">the channel number.</param>
-        /// <param name="user">The password.</param>
-        public void SetProtocolPassword(int chanNum, string user)
+        /// <param name="password">The password.</param>
+        public void SetProtocolPassword(int chanNum, string password)
         {
             if (traceLogger.IsTraceEnabled)
                 traceLogger.Trace(ServerUtil.GetParametersString(new object[] { chanNum, "USERNAME" }));
@@ -1076,7 +1076,7 @@ namespace IxmeZo.Mseries.AppServer
             {
                 if (iappServer2 != null)
                 {
-                    iappServer2.SetProtocolPassword(chanNum, user); 
+                    iappServer2.SetProtocolPassword(chanNum, password); 
                 }
             }
             catch (System.Net.Sockets.SocketException ex)
@@ -1126,8 +1126,8 @@ namespace IxmeZo.Mseries.AppServer
         /// to use this method and the domain user must have DTPRO rights.
         /// </summary>
         /// <param name="chanNum">The channel number.</param>
-        /// <param name="user">The domain name in the form of a dns suffix.</param>
-        public void SetProtocolDomain(int chanNum, string user)
+        /// <param name="domain">The domain name in the form of a dns suffix.</param>
+        public void SetProtocolDomain(int chanNum, string domain)
         {
             if (traceLogger.IsTraceEnabled)
                 traceLogger.Trace(ServerUtil.GetParametersString(new object[] { chanNum, "USERNAME" }));
@@ -1136,7 +1136,7 @@ namespace IxmeZo.Mseries.AppServer
             {
                 if (iappServer2 != null)
                 {
-                    iappServer2.SetProtocolDomain(chanNum, user);
+                    iappServer2.SetProtocolDomain(chanNum, domain);
                 }
             }
             catch (System.Net.Sockets.SocketException ex)
