@@ -38,8 +38,7 @@ namespace IxmeZo.Mseries.AppServer
 
         /// <summary>
         /// ipluginManager must be a remoting proxy, because the lease setup needs its real proxy.
-        /// It must also implement IDisposable, because Dispose casts it. systemTimeout is only
-        /// stored.
+        /// systemTimeout is only stored.
         /// </summary>
         public PluginManagerPassThruProxy(int systemTimeout, IPluginManager ipluginManager)
         {

@@ -39,9 +39,8 @@ namespace IxmeZo.Mseries.AppServer
         IXfrQueue ixfrQueue;
 
         /// <summary>
-        /// ixfrQueue must be a remoting proxy that implements IDisposable; the lease setup and
-        /// Dispose depend on both. proxyParent may be null. Only systemTimeout and ixfrQueue are
-        /// traced.
+        /// ixfrQueue must be a remoting proxy, because the lease setup depends on it. proxyParent
+        /// may be null. Only systemTimeout and ixfrQueue are traced.
         /// </summary>
         public TransferPassThruProxy(int systemTimeout, IXfrQueue ixfrQueue, IProxyParent proxyParent)
         {
