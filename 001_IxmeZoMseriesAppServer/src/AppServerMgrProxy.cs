@@ -1099,7 +1099,7 @@ namespace IxmeZo.Mseries.AppServer
                     CallContext.SetData("UserCredentials", userCredentials);
                 }
                 var result = iappServerMgr2.GetController(chanIndex);
-                retValue = new Mseries.Control.ControlProxy(systemTimeout, result, (IProxyParent)null) { IsCreateController = false };
+                retValue = new Mseries.Control.ControlProxy(systemTimeout, result, null) { IsCreateController = false };
                 if (userCredentials != null)
                 {
                     CallContext.FreeNamedDataSlot("UserCredentials");
