@@ -1172,14 +1172,14 @@ namespace IxmeZo.Mseries.AppServer
 			}
 			else
 			{
-				object obj = rKey.GetValue(key); 
-				if (obj == null)
+				object regValue = rKey.GetValue(key); 
+				if (regValue == null)
 				{
 					rKey.SetValue(key, defaultTimeout);
 				}
 				else
 				{
-					int timeout = (int)obj;
+					int timeout = (int)regValue;
 
 					if (timeout > kMaxTimeout || timeout < -1)
 					{
@@ -1230,14 +1230,14 @@ namespace IxmeZo.Mseries.AppServer
 					}
 					else
 					{
-						object obj = rKey.GetValue(key); 
-						if (obj == null)
+						object regValue = rKey.GetValue(key); 
+						if (regValue == null)
 						{
 							rKey.SetValue(key, defaultTimeout);
 						}
 						else
 						{
-							int timeout = (int)obj;
+							int timeout = (int)regValue;
 
 							if (timeout > kMaxTimeout || timeout < -1)
 							{
