@@ -344,7 +344,7 @@ namespace IxmeZo.Mseries.AppServer
                 return false;
 			}
 
-			// Before we call range delegate, need to ping the appropriate computer to see if it's on and on the network.
+			// Before we call the AppService, need to ping the appropriate computer to see if it's on and on the network.
 			try
 			{
 				PingReply reply = null;
@@ -689,7 +689,7 @@ namespace IxmeZo.Mseries.AppServer
             
             try
             {
-                // set the encrypted credentials , since they may have been cleared after zlast UserCredential had been consumed
+                // set the encrypted credentials , since they may have been cleared after the last UserCredential had been consumed
                 if (this.encryptedPassword != null && this.encryptedUser != null && this.encryptedDomain != null)
                 {
                     this.SetUserCredentials(this.encryptedUser, this.encryptedPassword, this.encryptedDomain, true);
