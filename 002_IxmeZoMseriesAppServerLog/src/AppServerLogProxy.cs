@@ -579,12 +579,12 @@ namespace IxmeZo.Mseries.AppServerLog
             System.Int32 maxCount,
             ref System.Int32 count)
 		{
-			Object l_obj = null;
+			Object l_Msgs = null;
 			try
 			{
 				// count is passed by ref, so the value the service writes back reaches the caller
 				// alongside the returned object.
-				l_obj = this.iappServerLog3.ReadPrevMsg(
+				l_Msgs = this.iappServerLog3.ReadPrevMsg(
                     maxCount,
                     ref count);
 			}
@@ -592,7 +592,7 @@ namespace IxmeZo.Mseries.AppServerLog
 			{
 				throw new RemotingTimeoutException(e.Message, e);
 			}
-			return l_obj;
+			return l_Msgs;
 		}   
                 
 		public void Export(
@@ -636,10 +636,10 @@ namespace IxmeZo.Mseries.AppServerLog
             System.Int32 maxCount,
             ref System.Int32 count)
 		{
-			Object l_obj = null;
+			Object l_Msgs = null;
 			try
 			{
-				l_obj = this.iappServerLog3.ReadLastMsg(
+				l_Msgs = this.iappServerLog3.ReadLastMsg(
                     maxCount,
                     ref count);
 			}
@@ -647,17 +647,17 @@ namespace IxmeZo.Mseries.AppServerLog
 			{
 				throw new RemotingTimeoutException(e.Message, e);
 			}
-			return l_obj;
+			return l_Msgs;
 		}   
                 
 		public System.Object ReadNextMsg(
             System.Int32 maxCount,
             ref System.Int32 count)
 		{
-			Object l_obj = null;
+			Object l_Msgs = null;
 			try
 			{
-				l_obj = this.iappServerLog3.ReadNextMsg(
+				l_Msgs = this.iappServerLog3.ReadNextMsg(
                     maxCount,
                     ref count);
 			}
@@ -665,7 +665,7 @@ namespace IxmeZo.Mseries.AppServerLog
 			{
 				throw new RemotingTimeoutException(e.Message, e);
 			}
-			return l_obj;
+			return l_Msgs;
 		}   
 
         #endregion //CLASS METHODS
