@@ -165,16 +165,11 @@ namespace IxmeZo.Mseries.AppServerLog
 		{
 			get
 			{
-				EntryPointSubsystem ss = EntryPointSubsystem.EPSUB_NONE;
-				ss = iappServerLog.Subsystem;
-
-				return (EntryPtSubsystem) ss;
+				return (EntryPtSubsystem) iappServerLog.Subsystem;
 			}
 			set
 			{
-				EntryPointSubsystem ss = EntryPointSubsystem.EPSUB_NONE;
-				ss = (EntryPointSubsystem) value;
-				iappServerLog.Subsystem = ss;
+				iappServerLog.Subsystem = (EntryPointSubsystem) value;
 			}
 		}
 
