@@ -22,7 +22,7 @@ namespace IxmeZo.Mseries.AppServer
         {
             // Only positions 0 to 3 are accepted; for example 4 throws, so a server exposes at
             // most four channels through this class.
-            if (chanIndex < 0 || chanIndex >= 4)
+            if (chanIndex < 0 || chanIndex >= AppServerMgr.ChannelCount)
             {
                 throw new System.ArgumentOutOfRangeException("chanIndex",
                 "Channel index is outside the range of valid values.");
