@@ -147,8 +147,8 @@ namespace IxmeZo.Mseries.AppServer
 			if (reg != null)
 			{
 				// Throws if the key exists but has no TargetType value.
-				string strYesOrNo = ((string)reg.GetValue("TargetType")).Trim();
-				if (strYesOrNo == "2")
+				string targetType = ((string)reg.GetValue("TargetType")).Trim();
+				if (targetType == "2")
 					isStandAlone = true;
 				reg.Close();
 			}
@@ -361,7 +361,7 @@ namespace IxmeZo.Mseries.AppServer
 			{
 				throw new ArgumentOutOfRangeException("length");
 			}
-			byte[] b;
+			byte[] buffer;
 			if (!compressionComplete)
 			{
 				throw new System.ApplicationException("Compression of files not complete.");
@@ -370,14 +370,14 @@ namespace IxmeZo.Mseries.AppServer
 			{
 				throw new System.ApplicationException("File does not exist");
 			}
-			using (FileStream t = new FileStream(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+			using (FileStream fs = new FileStream(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 			{
-				b = new byte[(int)Math.Min((long)length, t.Length)];
-				t.Position = start;
-				BinaryReader br = new BinaryReader(t);
-				lengthReturned = br.Read(b, (int)0, (int)b.Length);
+				buffer = new byte[(int)Math.Min(length, fs.Length)];
+				fs.Position = start;
+				BinaryReader br = new BinaryReader(fs);
+				lengthReturned = br.Read(buffer, 0, buffer.Length);
 			}
-			return b;
+			return buffer;
 		}
 	
 		//---------------------------------------------------------------------
