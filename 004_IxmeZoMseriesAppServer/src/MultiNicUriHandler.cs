@@ -89,8 +89,7 @@ namespace IxmeZo.Mseries.AppServer
 						uriArray[0] = newUri;
 						// Each URI replaces the whole data store with a single-URI store, so if
 						// several URIs exist only the last one survives.
-						ChannelDataStore s = new ChannelDataStore(uriArray);
-						or.ChannelInfo.ChannelData[j] = s;
+						or.ChannelInfo.ChannelData[j] = new ChannelDataStore(uriArray);
 					}
 				}
 			}
