@@ -344,7 +344,7 @@ namespace IxmeZo.Mseries.AppServer
                 return false;
 			}
 
-			// Before we call range delegate, need to ping the appropriate computer to see if it's on and on the network.
+			// Before we call the AppService, need to ping the appropriate computer to see if it's on and on the network.
 			try
 			{
 				PingReply reply = null;
@@ -689,7 +689,7 @@ namespace IxmeZo.Mseries.AppServer
             
             try
             {
-                // set the encrypted credentials , since they may have been cleared after zlast UserCredential had been consumed
+                // set the encrypted credentials , since they may have been cleared after the last UserCredential had been consumed
                 if (this.encryptedPassword != null && this.encryptedUser != null && this.encryptedDomain != null)
                 {
                     this.SetUserCredentials(this.encryptedUser, this.encryptedPassword, this.encryptedDomain, true);
@@ -1099,7 +1099,7 @@ namespace IxmeZo.Mseries.AppServer
                     CallContext.SetData("UserCredentials", userCredentials);
                 }
                 var result = iappServerMgr2.GetController(chanIndex);
-                retValue = new Mseries.Control.ControlProxy(systemTimeout, result, (IProxyParent)null) { IsCreateController = false };
+                retValue = new Mseries.Control.ControlProxy(systemTimeout, result, null) { IsCreateController = false };
                 if (userCredentials != null)
                 {
                     CallContext.FreeNamedDataSlot("UserCredentials");
@@ -1172,14 +1172,14 @@ namespace IxmeZo.Mseries.AppServer
 			}
 			else
 			{
-				object obj = rKey.GetValue(key); 
-				if (obj == null)
+				object regValue = rKey.GetValue(key); 
+				if (regValue == null)
 				{
 					rKey.SetValue(key, defaultTimeout);
 				}
 				else
 				{
-					int timeout = (int)obj;
+					int timeout = (int)regValue;
 
 					if (timeout > kMaxTimeout || timeout < -1)
 					{
@@ -1230,14 +1230,14 @@ namespace IxmeZo.Mseries.AppServer
 					}
 					else
 					{
-						object obj = rKey.GetValue(key); 
-						if (obj == null)
+						object regValue = rKey.GetValue(key); 
+						if (regValue == null)
 						{
 							rKey.SetValue(key, defaultTimeout);
 						}
 						else
 						{
-							int timeout = (int)obj;
+							int timeout = (int)regValue;
 
 							if (timeout > kMaxTimeout || timeout < -1)
 							{
