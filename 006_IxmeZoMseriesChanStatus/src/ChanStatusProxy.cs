@@ -363,8 +363,7 @@ namespace IxmeZo.Mseries.ChanStatus
 					traceLogger.Trace("");
 				}
 
-				// Stays -1 only for logging purposes, since any exception leaves the getter before
-				// return.
+				// Stays -1 only if the remote call throws, and then it is never returned.
 				Int32 retValue = -1;
 				try 
 				{
