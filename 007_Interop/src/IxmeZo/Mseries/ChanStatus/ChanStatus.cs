@@ -40,7 +40,7 @@ namespace IxmeZo.Mseries.ChanStatus
          // The owner mask on the next line has one bit per channel. For example, channel 3 gives 1
          // << 3 = 8.
          ichanStatus.ChannelNum = channelNumber;
-         ((IAppServerLogOwner)(object)ichanStatus).SetOwnerInfo(suite, user, app, appServerUuid, 1 << channelNumber, userToken);
+         ((IAppServerLogOwner)ichanStatus).SetOwnerInfo(suite, user, app, appServerUuid, 1 << channelNumber, userToken);
 
          // initialize the lifetime service
          InitializeLifetimeService();
