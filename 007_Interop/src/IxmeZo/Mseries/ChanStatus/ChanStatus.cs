@@ -37,7 +37,7 @@ namespace IxmeZo.Mseries.ChanStatus
                break;
          }
 
-         // The owner mask on the next line has one bit per channel. For example, channel 3 gives 1
+         // The owner mask passed to SetOwnerInfo has one bit per channel. For example, channel 3 gives 1
          // << 3 = 8.
          ichanStatus.ChannelNum = channelNumber;
          ((IAppServerLogOwner)ichanStatus).SetOwnerInfo(suite, user, app, appServerUuid, 1 << channelNumber, userToken);
