@@ -215,7 +215,7 @@ namespace IxmeZo.Mseries.DVCapture
                         // Renew sets the remaining lease time to at least two minutes, so a lease
                         // caught at 45 seconds goes back to 120 and will not be renewed again for
                         // about two ticks.
-                        TimeSpan renew = this.ilease.Renew(System.TimeSpan.FromMinutes(2));  // Renew for 2 more minutes
+                        this.ilease.Renew(System.TimeSpan.FromMinutes(2));  // Renew for 2 more minutes
                     }
                 }
             }
