@@ -230,7 +230,7 @@ namespace IxmeZo.Mseries.Editor
                     if (state == LeaseState.Active && timeLeft <= 60.0)
                     {
                         // Renew never shortens a lease. The returned time is not used.
-                        TimeSpan newLeaseTime = this.ilease.Renew(TimeSpan.FromMinutes(2.0));
+                        this.ilease.Renew(TimeSpan.FromMinutes(2.0));
                     }
                 }
             }
