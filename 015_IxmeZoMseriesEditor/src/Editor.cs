@@ -1336,10 +1336,8 @@ namespace IxmeZo.Mseries.Editor
 			{
 				if ( IsLocal )
 				{ 
-					// The COM FromXml parameter is typed object, so the string is boxed as object
-					// first. The remote proxy takes the string directly.
-					Object strObj = xml;
-					this.isimpleEditor2.FromXml( strObj );
+					// The COM FromXml parameter is typed object. The remote proxy takes a string.
+					this.isimpleEditor2.FromXml( xml );
 				}
 				else
 					this._simpleEditor2Proxy.FromXml( xml );
@@ -1518,8 +1516,7 @@ namespace IxmeZo.Mseries.Editor
                 {
                     // As with FromXml, the COM call takes the XML as object, while the proxy takes
                     // it as a string.
-                    Object strObj = xml;
-                    this.isimpleEditor4.FromXmlEx(type, strObj);
+                    this.isimpleEditor4.FromXmlEx(type, xml);
                 }
                 else
                     this._simpleEditor4Proxy.FromXmlEx(type, xml);
