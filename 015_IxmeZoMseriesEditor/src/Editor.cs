@@ -383,7 +383,7 @@ namespace IxmeZo.Mseries.Editor
 				// carried into the new exception. Callers of these members therefore see a socket
 				// failure, never the timeout itself. Every ISimpleEditor, IEventEditor,
 				// ITrackEditor, ISimpleEditor2, ITrackEditor2, IEventEditor2, ISimpleEditor3 and
-				// ISimpleEditor4 member follows this same pattern.
+				// ISimpleEditor4 member, and CreateSubclipWithProperty, follows this same pattern.
 				FailConnection();
 				throw new System.Net.Sockets.SocketException();
 			}
