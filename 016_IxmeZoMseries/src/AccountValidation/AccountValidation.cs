@@ -80,7 +80,6 @@ namespace IxmeZo.Mseries.AccountValidation
             {
                 if (ConvertStringSidToSid(user, ref pSid) == false)
                 {
-                    var error = Marshal.GetLastWin32Error();
                     // On failure pSid is still zero, so this frees nothing.
                     Marshal.FreeHGlobal(pSid);
                     return;

@@ -74,7 +74,6 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				return true;
 
 			bool allowed = false;
-			IntPtr dp = IntPtr.Zero;
 
 			WindowsIdentity user=null;
 
@@ -143,7 +142,6 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				return true;
 
 			bool allowed = false;
-			IntPtr dp = IntPtr.Zero;
 
 			WindowsIdentity user=null;
 
@@ -211,7 +209,6 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 				return true;
 
 			bool allowed = false;
-			IntPtr dp = IntPtr.Zero;
 
 			WindowsIdentity user=null;
 
@@ -342,9 +339,9 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 
 
 
-		private bool CheckTokenAccess(IntPtr userToken, MediaSecurity ms, Permissions p)
+		private bool CheckTokenAccess(IntPtr userToken, MediaSecurity ms, Permissions permission)
 		{
-			bool b = false;
+			bool isMember = false;
 			bool allow = false;
 			string accountName;
 			foreach (DictionaryEntry e in ms.permissionsLD)
@@ -372,11 +369,11 @@ namespace IxmeZo.Mseries.MediaAccessSecurity
 			
 				try
 				{
-					CheckTokenMembership(userToken, ptrSid, out b);
+					CheckTokenMembership(userToken, ptrSid, out isMember);
 
-					if (b) 
+					if (isMember) 
 					{
-						switch (p)
+						switch (permission)
 						{
 							case Permissions.ChangePermissions:
 								if (mpi.FullControl.Allow)
