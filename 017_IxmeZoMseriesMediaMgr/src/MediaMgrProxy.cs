@@ -178,7 +178,7 @@ namespace IxmeZo.Mseries.MediaMgr
 
                 // Returns null when imediaMgr is not a remoting proxy, for example a local object.
                 // In that case there is no lease and the timer stays off.
-                this.realProxy = RemotingServices.GetRealProxy((object)this.imediaMgr);
+                this.realProxy = RemotingServices.GetRealProxy(this.imediaMgr);
                 if (this.realProxy != null)
                 {
                     this.transparentProxy = this.realProxy.GetTransparentProxy();
@@ -225,7 +225,7 @@ namespace IxmeZo.Mseries.MediaMgr
                         {
                             // Asks for 2 minutes. Renew never shortens a lease that already has
                             // more time left.
-                            TimeSpan newLeaseTime = this.ilease.Renew(TimeSpan.FromMinutes(2));
+                            this.ilease.Renew(TimeSpan.FromMinutes(2));
                         }
                     }
                 }
@@ -1678,11 +1678,11 @@ namespace IxmeZo.Mseries.MediaMgr
                 // Each child is taken out before it is disposed, as disposing removes it from this list.
                 while (_proxyChildList.Count > 0)
                 {
-                    IDisposable o = _proxyChildList[0];
+                    IDisposable child = _proxyChildList[0];
                     _proxyChildList.RemoveAt(0);
                     try
                     {
-                        o.Dispose();
+                        child.Dispose();
                     }
                     catch
                     {
