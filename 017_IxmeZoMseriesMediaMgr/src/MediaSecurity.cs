@@ -165,7 +165,7 @@ namespace IxmeZo.Mseries.MediaMgr
 				XmlNodeReader xr = new XmlNodeReader(node);
 				xr.MoveToContent();
 				xr.MoveToAttribute("User");
-				bool idParam = true;
+				bool isSID = true;
 				string sid = xr.Value;
 				// A User value such as "DOMAIN\bob" splits into two parts. It is stored as host +
 				// "\bob", so any domain part is replaced by this host, and IsSID is set to false.
@@ -175,7 +175,7 @@ namespace IxmeZo.Mseries.MediaMgr
 				if(splitSid.Length > 1)
 				{
 					sid = host + "\\" + name;
-					idParam = false;
+					isSID = false;
 				}
 				
 				// Allow and deny flags are true only when the attribute value is exactly "1". With
@@ -219,7 +219,7 @@ namespace IxmeZo.Mseries.MediaMgr
 					pi.Delete.AllowInherited = xr.MoveToAttribute("DeleteAllow");
 					pi.Delete.DenyInherited = xr.MoveToAttribute("DeleteDeny");
 				}
-				pi.IsSID = idParam;
+				pi.IsSID = isSID;
 				// A User value that appears twice, or two names that map to the same host\name,
 				// makes Add throw a duplicate-key exception.
 				permissionsLD.Add(sid,pi);
@@ -479,7 +479,7 @@ namespace IxmeZo.Mseries.MediaMgr
 		public static string GetName(string sid)
 		{
 			IntPtr psid = IntPtr.Zero;
-			int cbSid = 0;
+			int cbName = 0;
 			int cbReferencedDomainName = 0;
 			int peUse;
 			StringBuilder referencedDomainName = new StringBuilder();
@@ -495,13 +495,12 @@ namespace IxmeZo.Mseries.MediaMgr
 				throw new Exception(new Win32Exception(lastError).Message);
 			}
 			
-			// This call only fills cbSid and cbReferencedDomainName; its result is not checked.
-			// Here cbSid holds the name length, not a SID size.
-			bResult = LookupAccountSid(null,psid,name,ref cbSid,referencedDomainName,ref cbReferencedDomainName,out peUse);
+			// This call only fills cbName and cbReferencedDomainName; its result is not checked.
+			bResult = LookupAccountSid(null,psid,name,ref cbName,referencedDomainName,ref cbReferencedDomainName,out peUse);
 
 			referencedDomainName = new StringBuilder(cbReferencedDomainName);
-			name = new StringBuilder(cbSid);
-			bResult = LookupAccountSid(null,psid,name,ref cbSid,referencedDomainName,ref cbReferencedDomainName,out peUse);
+			name = new StringBuilder(cbName);
+			bResult = LookupAccountSid(null,psid,name,ref cbName,referencedDomainName,ref cbReferencedDomainName,out peUse);
 			if(!bResult)
 			{
 				lastError = Marshal.GetLastWin32Error();

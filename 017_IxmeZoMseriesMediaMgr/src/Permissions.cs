@@ -457,7 +457,7 @@ namespace IxmeZo.Mseries.MediaMgr
 			picker.UplevelFilterFlags_Mixed=0x00000000;
 			picker.UplevelFilterFlags_Native=0x00000000;
 			picker.DownLevelFilterFlags	=0x80000003;
-			picker.InitInfo_OptionFlags=0x00000001;
+			picker.InitInfo_OptionFlags=(int)ADFlagConstants.DSOP_FLAG.MULTISELECT;
 
 			
 			// The picker is shown modally, owned by the active form.
@@ -530,8 +530,7 @@ namespace IxmeZo.Mseries.MediaMgr
 			if (string.Compare(keyL[0],host,true)==0)
 			{
 				
-				string rec  = listViewGroups.SelectedItems[0].Text; 
-				pi = mediaSecurity.BinPermissions(rec);
+				pi = mediaSecurity.BinPermissions(listViewGroups.SelectedItems[0].Text);
 			}
 			else
 			{
@@ -1035,7 +1034,6 @@ namespace IxmeZo.Mseries.MediaMgr
             foreach (DictionaryEntry de in mediaSecurity.permissionsLD)
 			{
 				key = (string)de.Key; 
-				MediaPermissionInfo mspi = (MediaPermissionInfo)de.Value;
                 string[] keyL = key.Split('\\');
 				string name=keyL[keyL.Length-1];
                 // Keys that contain a backslash are shown as they are. Other keys are passed to
