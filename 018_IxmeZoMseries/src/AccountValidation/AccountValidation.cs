@@ -71,10 +71,10 @@ namespace IxmeZo.Mseries.AccountValidation
             Int32 cbSid = 0;
             Int32 cbDomainName = 0;
             Int32 use;
-            StringBuilder name = new StringBuilder();
             StringBuilder domainName = new StringBuilder();
+            StringBuilder accountName = new StringBuilder();
             Int32 nLastError = 0;
-            Int32 cbReferencedDomainName = 0;
+            Int32 cbAccountName = 0;
 
             // if username is a SID ...
             if (isSID)
@@ -83,21 +83,20 @@ namespace IxmeZo.Mseries.AccountValidation
                 bool ret = ConvertStringSidToSid(user, ref pSid);
                 if (!ret)
                 {
-                    nLastError = Marshal.GetLastWin32Error();
                     Marshal.FreeHGlobal(pSid);
                     return;
                 }
 
                 // This first call passes empty buffers and zero sizes only to learn the required
                 // sizes. Its result is ignored.
-                ret = LookupAccountSid(null, pSid, domainName, ref cbReferencedDomainName, name, ref cbDomainName, out use);
+                ret = LookupAccountSid(null, pSid, accountName, ref cbAccountName, domainName, ref cbDomainName, out use);
 
-                name = new StringBuilder(cbDomainName);
-                domainName = new StringBuilder(cbReferencedDomainName);
+                domainName = new StringBuilder(cbDomainName);
+                accountName = new StringBuilder(cbAccountName);
 
                 // Repeats the lookup with buffers sized from the first call; only this result
                 // decides validity.
-                ret = LookupAccountSid(null, pSid, domainName, ref cbReferencedDomainName, name, ref cbDomainName, out use);
+                ret = LookupAccountSid(null, pSid, accountName, ref cbAccountName, domainName, ref cbDomainName, out use);
 
                 if (ret == true)
                 {
@@ -111,16 +110,16 @@ namespace IxmeZo.Mseries.AccountValidation
                 // Same two-pass pattern: with a null SID buffer and zero sizes, an existing
                 // account fails with ERROR_INSUFFICIENT_BUFFER and fills in cbSid and
                 // cbDomainName.
-                bool done = LookupAccountName(null, user, pSid, ref cbSid, name, ref cbDomainName, out use);
+                bool done = LookupAccountName(null, user, pSid, ref cbSid, domainName, ref cbDomainName, out use);
                 if (!done)
                 {
                     nLastError = Marshal.GetLastWin32Error();
                     if (nLastError == 122) //ERROR_INSUFFICIENT_BUFFER
                     {
-                        name = new StringBuilder(cbDomainName);
+                        domainName = new StringBuilder(cbDomainName);
                         // cbSid now holds the byte count the first call reported.
                         pSid = Marshal.AllocHGlobal(cbSid);
-                        done = LookupAccountName(null, user, pSid, ref cbSid, name, ref cbDomainName, out use);
+                        done = LookupAccountName(null, user, pSid, ref cbSid, domainName, ref cbDomainName, out use);
                         Marshal.FreeHGlobal(pSid);
                         IsValidAccount = done;
                         return;
