@@ -192,8 +192,6 @@ namespace IxmeZo.Mseries.MediaMgr
 
                     lock (_mediaMgrLock)
                     {
-                        object o = imediaMgr;
-                        object o2 = _appServerLog;
                         _appServerLog = null;
                         _iappServerLog = null;
                         // Break circular reference. Needed to break CCW and RCW                    
@@ -301,8 +299,7 @@ namespace IxmeZo.Mseries.MediaMgr
         {
             lock (_mediaMgrLock)
             {
-                object o = xmlData;
-                this.imediaMgr.CreateAssetFromXml(uri, o);
+                this.imediaMgr.CreateAssetFromXml(uri, xmlData);
             }
         }
 
@@ -440,9 +437,9 @@ namespace IxmeZo.Mseries.MediaMgr
         {
             lock (_mediaMgrLock)
             {
-                object obj2 = "";
-                this.imediaMgr.GetXmlResults(resultCookie, startIndex, maxCount, ref count, ref obj2);
-                xmlData = (string)obj2;
+                object xmlOut = "";
+                this.imediaMgr.GetXmlResults(resultCookie, startIndex, maxCount, ref count, ref xmlOut);
+                xmlData = (string)xmlOut;
             }
         }
 
@@ -454,9 +451,9 @@ namespace IxmeZo.Mseries.MediaMgr
         {
             lock (_mediaMgrLock)
             {
-                object obj2 = "";
-                this.imediaMgr.GetRemoteHosts(ref obj2);
-                xmlData = (string)obj2;
+                object xmlOut = "";
+                this.imediaMgr.GetRemoteHosts(ref xmlOut);
+                xmlData = (string)xmlOut;
             }
         }
 
@@ -512,9 +509,9 @@ namespace IxmeZo.Mseries.MediaMgr
         {
             lock (_mediaMgrLock)
             {
-                object obj2 = "";
-                this.imediaMgr.GetAllMetadataTags(out count, ref obj2);
-                xmlData = (string)obj2;
+                object xmlOut = "";
+                this.imediaMgr.GetAllMetadataTags(out count, ref xmlOut);
+                xmlData = (string)xmlOut;
             }
         }
 
@@ -876,7 +873,7 @@ namespace IxmeZo.Mseries.MediaMgr
                 XmlNodeReader nr = new XmlNodeReader(n);
                 nr.MoveToContent();
                 nr.MoveToAttribute("User");
-                bool isAccount = true;
+                bool isSID = true;
                 //verify local
                 string user = nr.Value;
                 string[] nameContents = user.Split('\\');
@@ -885,15 +882,15 @@ namespace IxmeZo.Mseries.MediaMgr
                 // an account name (local or of a domain) is no SID
                 if (nameContents.Length == 2)
                 {
-                    isAccount = false;
+                    isSID = false;
                 }
 
-                bool found = CheckForValidAccount(user, isAccount);
+                bool found = CheckForValidAccount(user, isSID);
                 if (!found)
                 {
                     if (nameContents.Length == 2)
                     {
-                        found = CheckForValidAccount("BUILTIN\\" + nameContents[1], isAccount);
+                        found = CheckForValidAccount("BUILTIN\\" + nameContents[1], isSID);
                     }
                     if (!found)
                         continue;
