@@ -415,18 +415,18 @@ namespace IxmeZo.Mseries.ScheduleEditor
 			}
 		}
 
-		public string InsertPlayEvent(string uri, int layer, object eventType, object startDate, object startTimecode, object markIn, bool absoluteMarkIn, object tcDuration, string afterEventId)
+		public string InsertPlayEvent(string uri, int layer, object eventTrigger, object startDate, object startTimecode, object markIn, bool absoluteMarkIn, object tcDuration, string afterEventId)
 		{
 			if ( traceLogger.IsTraceEnabled )
 			{
-				traceLogger.Trace(ServerUtil.GetParametersString(uri,layer,eventType,startDate,startTimecode,markIn,absoluteMarkIn,tcDuration,afterEventId));
+				traceLogger.Trace(ServerUtil.GetParametersString(uri,layer,eventTrigger,startDate,startTimecode,markIn,absoluteMarkIn,tcDuration,afterEventId));
 			}
 
 			string result = string.Empty;
 
 			try
 			{
-				result = ischeduleEditor.InsertPlayEvent(uri, layer, eventType, startDate, startTimecode, markIn, absoluteMarkIn, tcDuration, afterEventId);
+				result = ischeduleEditor.InsertPlayEvent(uri, layer, eventTrigger, startDate, startTimecode, markIn, absoluteMarkIn, tcDuration, afterEventId);
 			}
 			catch (System.Net.Sockets.SocketException e)
 			{
@@ -458,18 +458,18 @@ namespace IxmeZo.Mseries.ScheduleEditor
             }
         }
 
-		public string InsertRecordEvent(string uri, object tcDuration, object eventType, object date, object timecode)
+		public string InsertRecordEvent(string uri, object eventTrigger, object date, object timecode, object tcDuration)
 		{
 			if ( traceLogger.IsTraceEnabled )
 			{
-				traceLogger.Trace(ServerUtil.GetParametersString(uri,tcDuration, eventType,date,timecode));
+				traceLogger.Trace(ServerUtil.GetParametersString(uri,eventTrigger, date,timecode,tcDuration));
 			}
 
 			string result = string.Empty;
 
 			try
 			{
-				result = ischeduleEditor.InsertRecordEvent(uri, tcDuration, eventType, date, timecode);
+				result = ischeduleEditor.InsertRecordEvent(uri, eventTrigger, date, timecode, tcDuration);
 			}
 			catch (System.Net.Sockets.SocketException e)
 			{
@@ -484,18 +484,18 @@ namespace IxmeZo.Mseries.ScheduleEditor
 			return result;
 		}
 
-		public string InsertTransferEvent(string sourceUri, string destUri, object eventType, object date, object timecode, string afterEventId)
+		public string InsertTransferEvent(string sourceUri, string destUri, object eventTrigger, object date, object timecode, string afterEventId)
 		{
 			if ( traceLogger.IsTraceEnabled )
 			{
-				traceLogger.Trace(ServerUtil.GetParametersString(sourceUri,destUri,eventType,date,timecode,afterEventId));
+				traceLogger.Trace(ServerUtil.GetParametersString(sourceUri,destUri,eventTrigger,date,timecode,afterEventId));
 			}
 
 			string result = string.Empty;
 
 			try
 			{
-				result = ischeduleEditor.InsertTransferEvent(sourceUri, destUri, eventType, date, timecode, afterEventId);
+				result = ischeduleEditor.InsertTransferEvent(sourceUri, destUri, eventTrigger, date, timecode, afterEventId);
 			}
 			catch (System.Net.Sockets.SocketException e)
 			{
@@ -510,18 +510,18 @@ namespace IxmeZo.Mseries.ScheduleEditor
 			return result;
 		}
 
-		public string InsertDeleteEvent(string uri, object eventType, object date, object timecode, string afterEventId)
+		public string InsertDeleteEvent(string uri, object eventTrigger, object date, object timecode, string afterEventId)
 		{
 			if ( traceLogger.IsTraceEnabled )
 			{
-				traceLogger.Trace(ServerUtil.GetParametersString(uri, afterEventId, eventType, date, timecode));
+				traceLogger.Trace(ServerUtil.GetParametersString(uri, afterEventId, eventTrigger, date, timecode));
 			}
 
 			string result = string.Empty;
 
 			try
 			{
-				result = ischeduleEditor.InsertDeleteEvent(uri, eventType, date, timecode, afterEventId);
+				result = ischeduleEditor.InsertDeleteEvent(uri, eventTrigger, date, timecode, afterEventId);
 			}
 			catch (System.Net.Sockets.SocketException e)
 			{
