@@ -251,7 +251,7 @@ namespace IxmeZo.Mseries.ScheduleEditor
 					{
 						if ( totalSeconds <= 60 )
 						{
-							TimeSpan renewedLeaseTime = ilease.Renew(TimeSpan.FromMinutes(2));
+							ilease.Renew(TimeSpan.FromMinutes(2));
 						}
 					}
 				}
