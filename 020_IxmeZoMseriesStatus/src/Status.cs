@@ -162,7 +162,6 @@ namespace IxmeZo.Mseries.Status
                     ilease = null;
                     svrMon = null;
                     isvrStartupStatus = null;
-                    isvrStartupStatus = null;
                     isvrInfo = null;
                     isvrSysMsg = null;
                 }
@@ -282,13 +281,11 @@ namespace IxmeZo.Mseries.Status
             {
                 // This converts by numeric value, so each IdComp member must have the same number
                 // in the native enum.
-                ss._IdComp p = (ss._IdComp)idc;
-                imseriesIdInfo.GetValue(p, out val);
+                imseriesIdInfo.GetValue((ss._IdComp)idc, out val);
             }
             else
             {
-                sm._IdComp p = (sm._IdComp)idc;
-                isvrInfo.GetValue(p, out val);
+                isvrInfo.GetValue((sm._IdComp)idc, out val);
             }
         }
 
