@@ -182,7 +182,7 @@ namespace IxmeZo.Mseries.TransferQueue
                     {
                         // Renew only raises the lease to at least two minutes and never shortens
                         // it. The return value is not used.
-                        TimeSpan newLease = ilease.Renew(TimeSpan.FromMinutes(2));
+                        ilease.Renew(TimeSpan.FromMinutes(2));
                     }
                 }
             }

@@ -147,7 +147,7 @@ namespace IxmeZo.Mseries.TransferQueue {
             if (!(ilease is null)) { 
                 if (ilease.CurrentState == LeaseState.Active) {
                     if (ilease.CurrentLeaseTime.TotalSeconds <= 60.0) {
-                        TimeSpan ts = ilease.Renew(TimeSpan.FromMinutes(2.0));
+                        ilease.Renew(TimeSpan.FromMinutes(2.0));
                     }
                 }
             }
