@@ -24,9 +24,9 @@ namespace IxmeZo.Mseries.AppServer
                 {
                     using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                     {
-                        byte[] tmp = new byte[cipherTextBytes.Length];
-                        int len = csDecrypt.Read(tmp, 0, tmp.Length);
-                        plainText = Encoding.UTF8.GetString(tmp, 0, len);
+                        byte[] plainTextBytes = new byte[cipherTextBytes.Length];
+                        int decryptedByteCount = csDecrypt.Read(plainTextBytes, 0, plainTextBytes.Length);
+                        plainText = Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
                         csDecrypt.Close();
                     }
                     msDecrypt.Close();
