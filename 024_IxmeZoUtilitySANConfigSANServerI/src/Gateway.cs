@@ -39,7 +39,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		{
 			
 			m_log = new ServerUtil.EventLogger();
-			m_log.CreateLog("IxmeZo K2 Config");
+			m_log.CreateLog(Utils.sanConfigLogMsgName);
 
 		}
 

@@ -34,7 +34,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		public SANServer()
 		{
 			m_log = new ServerUtil.EventLogger();
-			m_log.CreateLog("IxmeZo K2 Config");
+			m_log.CreateLog(Utils.sanConfigLogMsgName);
 		}
 		
 		/// <summary>
@@ -262,7 +262,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		
 		private bool GetIScsiSoftwareInformation(ref String label, ref String version, ref String installed)
 		{
-			label = "Microsoft iSCSI Initiator";
+			label = SoftwareDescription.MSISCSISW;
 			version = string.Empty;
 			installed = "false";
 			const String regKey = @"Software\Microsoft\Windows NT\CurrentVersion\iSCSI";
@@ -599,7 +599,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 
 		private bool GetQuickTimeSoftwareInformation(ref String label, ref String version, ref String installed)
 		{
-			label = "Apple QuickTime";
+			label = SoftwareDescription.QTSW;
 			version = "";
 			installed = "false";
 			const String regKey = @"Software\Apple Computer, Inc.\QuickTime";

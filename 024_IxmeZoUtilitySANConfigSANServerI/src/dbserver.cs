@@ -28,7 +28,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		public DbServer()
 		{
 			m_log = new ServerUtil.EventLogger();
-			m_log.CreateLog("IxmeZo K2 Config");
+			m_log.CreateLog(Utils.sanConfigLogMsgName);
 		}
 
 		// Many of the methods in this class are remote call methods and should
