@@ -444,7 +444,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		{
 			try
 			{
-				using (RegistryKey gvManKey = Registry.LocalMachine.OpenSubKey(@"Software\IxmeZo Group\MAN", true))
+				using (RegistryKey gvManKey = Registry.LocalMachine.OpenSubKey(Utils.ixmeZoManKey, true))
 				{
 					if (gvManKey != null)
 						gvManKey.DeleteSubKey(rolesRegKeyName, false);

@@ -54,7 +54,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 
             // The role is found by value, not by value name: any value under ServerRoles whose
             // text equals the iSCSIBridge enum name counts. A missing key returns false.
-            RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\IxmeZo Group\MAN\ServerRoles");
+            RegistryKey rk = Registry.LocalMachine.OpenSubKey(SANServer.rolesRegKey);
             if (rk != null)
             {
                 string[] values = rk.GetValueNames();
@@ -564,7 +564,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
                 result = Utils.ExecuteGetResult("ConfigiScsiDrives", args);
                 if (result.IndexOf("ERROR:") == -1)
                 {
-                    using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"Software\IxmeZo\SANConfig"))
+                    using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(Utils.sanConfigRegKey))
                     {
                         addedDrives = int.Parse(regKey.GetValue("AddedEntries").ToString());
                         removedDrives = int.Parse(regKey.GetValue("RemovedEntries").ToString());
@@ -651,7 +651,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
             // Clean out the Configuration SubKey
             try
             {
-                Registry.LocalMachine.DeleteSubKeyTree(@"Software\IxmeZo\SANConfig");
+                Registry.LocalMachine.DeleteSubKeyTree(Utils.sanConfigRegKey);
             }
             catch (ArgumentException) {}
             catch (Exception e)

@@ -207,11 +207,11 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			bool success = false;
 			try
 			{
-				RegistryKey supKey = Registry.LocalMachine.CreateSubKey(@"Software\IxmeZo Group\MAN");
-				if ( supKey != null )
+				RegistryKey manKey = Registry.LocalMachine.CreateSubKey(Utils.ixmeZoManKey);
+				if ( manKey != null )
 				{
-					supKey.SetValue(reglabel_switchAddress, switchAddress );
-					supKey.Close();
+					manKey.SetValue(reglabel_switchAddress, switchAddress );
+					manKey.Close();
 					success = true;
 				}
 			}
@@ -232,8 +232,8 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 		{
 			try
 			{
-				RegistryKey supKey = Registry.LocalMachine.CreateSubKey(@"Software\IxmeZo Group\MAN");
-				if ( supKey == null )
+				RegistryKey manKey = Registry.LocalMachine.CreateSubKey(Utils.ixmeZoManKey);
+				if ( manKey == null )
 				{
 					m_log.Write("Could not create key Software\\IxmeZo Group\\MAN");
 					return false;
@@ -244,13 +244,13 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				// reaches SetValue, which throws, and that returns false.
 				if ( string.Empty == redundantName )
 				{
-					supKey.DeleteValue(reglabel_redundant, false);
+					manKey.DeleteValue(reglabel_redundant, false);
 				}
 				else
 				{
-					supKey.SetValue(reglabel_redundant, redundantName );
+					manKey.SetValue(reglabel_redundant, redundantName );
 				}
-				supKey.Close();
+				manKey.Close();
 			}
 			catch ( Exception e )
 			{
@@ -270,22 +270,22 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
         /// </summary>
         public bool Purge( )
 		{
-			RegistryKey limKey = null;
+			RegistryKey manKey = null;
 			try 
 			{
-				limKey = Registry.LocalMachine.OpenSubKey( @"Software\IxmeZo Group\MAN", true );
-				if ( null == limKey )
+				manKey = Registry.LocalMachine.OpenSubKey( Utils.ixmeZoManKey, true );
+				if ( null == manKey )
 				{
 					m_log.Write( "FailoverMonitor.Purge: Unable to find registry key Software\\IxmeZo Group\\MAN" );
 					return false;
 				}
 
-				string[] values = limKey.GetValueNames();
+				string[] values = manKey.GetValueNames();
 				foreach ( string value in values )
 				{
 					if ( reglabel_switchAddress == value )
 					{
-						limKey.DeleteValue( reglabel_switchAddress );
+						manKey.DeleteValue( reglabel_switchAddress );
 						break;
 					}
 				}
@@ -294,7 +294,7 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 				{
 					if ( reglabel_redundant == value )
 					{
-						limKey.DeleteValue( reglabel_redundant );
+						manKey.DeleteValue( reglabel_redundant );
 						break;
 					}
 				}
@@ -305,8 +305,8 @@ namespace IxmeZo.Utility.SANConfig.SANServerInterface
 			}
 			finally
 			{
-				if ( null != limKey )
-					limKey.Close();
+				if ( null != manKey )
+					manKey.Close();
 			}
 
 			return true;
