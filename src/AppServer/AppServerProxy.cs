@@ -177,7 +177,7 @@ namespace IxmeZo.Mseries.AppServer
 					{
 						// if we're getting close to expiration time, then re-new lease
 						// so we prevent the remoted object from going away.
-						TimeSpan newLeaseTime = ilease.Renew(TimeSpan.FromMinutes(2));
+						ilease.Renew(TimeSpan.FromMinutes(2));
 					}
 				}
 			}
