@@ -173,7 +173,7 @@ namespace IxmeZo.Mseries.AppServerLog
 						// Renewing for two minutes lifts a lease with, say, 45 seconds left to
 						// about 120 seconds. A lease with more than 60 seconds left is not
 						// touched.
-						TimeSpan l_RenewLeaseTime = ilease.Renew(new TimeSpan(0, 2, 0)); // renew lease for two minutes
+						ilease.Renew(new TimeSpan(0, 2, 0)); // renew lease for two minutes
 					}
 				}
 			}
