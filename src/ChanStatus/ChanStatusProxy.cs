@@ -187,7 +187,7 @@ namespace IxmeZo.Mseries.ChanStatus
 					{
 						// Renew asks for at least two minutes of remaining lease; the returned
 						// span is not used.
-						TimeSpan renewTimeSpan = ilease.Renew(TimeSpan.FromMinutes(2));	// The pessimistic "systemTimeout" for clean-up
+						ilease.Renew(TimeSpan.FromMinutes(2));	// The pessimistic "systemTimeout" for clean-up
 					}
 				}
 			}
