@@ -161,7 +161,7 @@ namespace IxmeZo.Mseries.ConfigMgr
                     if ((currentState == LeaseState.Active) && (totalSeconds <= 60))
                     {
                         // Renew lease, so proxy object will stay alive after lease's initial time period expires.
-                        TimeSpan newLease = ilease.Renew(System.TimeSpan.FromMinutes(2));
+                        ilease.Renew(System.TimeSpan.FromMinutes(2));
                     }
                 }
             }
