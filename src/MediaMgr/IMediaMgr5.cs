@@ -6,10 +6,6 @@ using IxmeZo.Mseries.Editor;
 
 namespace IxmeZo.Mseries.MediaMgr
 {
-	/// <summary>
-	/// This GUID is placed in a separate attribute, unlike the other versions, but the effect is
-	/// the same.
-	/// </summary>
 	[Guid("188CBD48-BD8A-4eb0-8408-EABD4BAF21A2")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	public interface IMediaMgr5 : IMediaMgr4

@@ -12,10 +12,6 @@ namespace IxmeZo.Mseries.MediaMgr
 	/// </summary>
 	public interface IMediaMgrRemote
 	{
-		/// <summary>
-		/// This interface has no Guid or InterfaceType attribute, so it is meant for .NET Remoting,
-		/// as its using directives show, and not for COM clients.
-		/// </summary>
 		IMediaMgr GetRemoteMediaMgr(string server);
 		void Disconnect(string server);
 		void Fail(string server);
